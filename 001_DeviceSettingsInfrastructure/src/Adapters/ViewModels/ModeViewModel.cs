@@ -1,0 +1,28 @@
+/*
+ * A mode a channel can run in, hashed by its name, id and component name, so equal content gives
+ * an equal hash.
+ */
+namespace DeviceSettings.Infrastructure.Adapters.ViewModels;
+
+internal sealed class ModeViewModel : ModifiableViewModel
+{
+    public string Name { get; }
+
+    public string Id { get; }
+
+    public string ComponentName { get; }
+
+    public ModeViewModel(string name, string id, string componentName)
+    {
+        Name = name;
+        Id = id;
+        ComponentName = componentName;
+    }
+
+    public override IEnumerable<object> GetEqualityAttributes()
+    {
+        yield return Name;
+        yield return Id;
+        yield return ComponentName;
+    }
+}

@@ -1,0 +1,27 @@
+/*
+ * Carries the inputs of a parameter property change: the target device identifier, the device
+ * editor presenter agent and the new property value as a string, all fixed at construction.
+ */
+using AgentModel.Contract;
+using DeviceSettings.Application.Messages.DevicePresenter;
+
+namespace DeviceSettings.Application.ApplicationLayer.ChangeParameterPropertySaga;
+
+public readonly struct ChangeParameterPropertyContext
+{
+    public Guid DeviceUId { get; }
+
+    public IAgent<IDeviceEditorPresenterMessage> DevicePresenter { get; }
+
+    public string NewPropertyValue { get; }
+
+    public ChangeParameterPropertyContext(
+        Guid deviceUId,
+        IAgent<IDeviceEditorPresenterMessage> devicePresenter,
+        string newPropertyValue)
+    {
+        DeviceUId = deviceUId;
+        DevicePresenter = devicePresenter;
+        NewPropertyValue = newPropertyValue;
+    }
+}

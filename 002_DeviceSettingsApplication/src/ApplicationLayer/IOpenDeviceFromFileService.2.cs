@@ -1,0 +1,17 @@
+using AgentModel.Contract;
+using AgentModel.Messages.EventStore;
+using DeviceSettings.Application.Domain;
+using DeviceSettings.Application.Messages.PresenterManager;
+using DeviceSettings.Application.Messages.Repositories;
+using System.Diagnostics.CodeAnalysis;
+
+namespace DeviceSettings.Application.ApplicationLayer;
+
+/// <summary>
+/// Handles the OpenDevice command; the name must stay because it implements the interface contract.
+/// </summary>
+public interface IOpenDeviceFromFileService
+{
+    [SuppressMessage("Style", "VSTHRD200:Используйте суффикс \"Async\" для имен асинхронных методов", Justification = "Данный метод непосредственно реализует интерфейсный контракт")]
+    Task Handle(OpenDevice command);
+}

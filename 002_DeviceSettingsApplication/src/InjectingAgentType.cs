@@ -1,0 +1,9 @@
+/*
+ * Lists the injectable agent kinds; PresenterManager is the only value defined.
+ */
+namespace DeviceSettings.Application;
+
+public enum InjectingAgentType
+{
+    PresenterManager
+}

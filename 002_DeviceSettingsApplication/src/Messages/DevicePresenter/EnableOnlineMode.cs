@@ -1,0 +1,7 @@
+using FunctionalProgramming;
+
+namespace DeviceSettings.Application.Messages.DevicePresenter;
+public sealed class EnableOnlineMode : IDeviceEditorPresenterMessage
+{
+    public EnableOnlineMode() { }
+}
