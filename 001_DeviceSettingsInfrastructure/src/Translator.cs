@@ -6,13 +6,14 @@
  * Diagnostic severities map one-to-one, and a string extension puts a dash in place of blank
  * values.
  */
+using System.Collections.Immutable;
 using AgentModel.Contract;
 using LanguageServerGateway.Contract;
-using Galtenix.Themes.Controls.CompletionBox;
+using Alta.Themes.Controls.CompletionBox;
 using CompletionItem = LanguageServerGateway.Contract.CompletionItem;
-using Position = Galtenix.Themes.Controls.CompletionBox.Position;
-using Range = Galtenix.Themes.Controls.CompletionBox.Range;
-using TextEdit = Galtenix.Themes.Controls.CompletionBox.TextEdit;
+using Position = Alta.Themes.Controls.CompletionBox.Position;
+using Range = Alta.Themes.Controls.CompletionBox.Range;
+using TextEdit = Alta.Themes.Controls.CompletionBox.TextEdit;
 using DeviceSettings.Application;
 using DeviceSettings.Application.BoundaryObjects;
 using DeviceSettings.Infrastructure.Adapters.ViewModels;
@@ -25,7 +26,7 @@ namespace DeviceSettings.Infrastructure;
 
 internal static class Translator
 {
-    internal static Galtenix.Themes.Controls.CompletionBox.CompletionItemData From(CompletionItem item)
+    internal static Alta.Themes.Controls.CompletionBox.CompletionItemData From(CompletionItem item)
     {
         // Stays null when the item carries no edit, so the completion data is then built without
         // one.
@@ -42,7 +43,7 @@ internal static class Translator
                 value.ReplaceRange is null ? null : new Range(new Position(value.ReplaceRange.Value.Start.Line, value.ReplaceRange.Value.Start.Character), new Position(value.ReplaceRange.Value.End.Line, value.ReplaceRange.Value.End.Character)));
         }
 
-        return new Galtenix.Themes.Controls.CompletionBox.CompletionItemData(
+        return new Alta.Themes.Controls.CompletionBox.CompletionItemData(
             item.ImageSource,
             item.Name,
             item.Type,

@@ -19,7 +19,7 @@ using System.Collections.Immutable;
 using System.Numerics;
 using TargetParser;
 using Channel = TargetParser.Channel;
-using Messages = EditorModule.Messages;
+using EditorMessages = EditorModule.Messages;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -28,7 +28,7 @@ using static FunctionalProgramming.Prelude;
 
 namespace DeviceSettings.Application;
 
-internal class Translator
+internal static class Translator
 {
     /// <summary>
     /// Adds a fixed "Device_" prefix, so a component named "Pump" gets the instance name
@@ -236,31 +236,31 @@ internal class Translator
     /// Root build message for the device: it carries no parameters of its own, and each
     /// configuration group becomes one child.
     /// </summary>
-    internal static Messages.BuildedStandardComponent To(Domain.Device.Device device, FList<BaseParameter> parameters) =>
+    internal static EditorMessages.BuildedStandardComponent To(Domain.Device.Device device, FList<BaseParameter> parameters) =>
         new () { UniqueId = device.ProjectComponentUId, Name = device.Name, Parameters = [], Children = [..device.ConfigurationGroups.Select(configurationGroup => To(device, configurationGroup, parameters))] };
 
     /// <summary>
     /// Builds a group node from parameters of that group only, so later steps never see another
     /// group's values.
     /// </summary>
-    private static Messages.NamedBuildedNestedComponent To(Domain.Device.Device device, ConfigurationGroup configurationGroup, FList<BaseParameter> parameters)
+    private static EditorMessages.NamedBuildedNestedComponent To(Domain.Device.Device device, ConfigurationGroup configurationGroup, FList<BaseParameter> parameters)
     {
         // Lazily filtered sequence of this group's parameters; it is passed on to the
         // configuration step, which filters it again.
         var parametersByConfigurationGroup = parameters.Where(parameter => string.Equals(parameter.Location.ConfigurationGroupId, configurationGroup.Id, StringComparison.Ordinal));
         // Group-level parameters have no ConfigurationId; To(p) yields only entries that differ
         // from defaults, so a group with all defaults gets an empty parameter list.
-        var configurationGroupChildrenParameters = parametersByConfigurationGroup.Aggregate(FList<Messages.BaseParameter>.Empty, (list, p) => p.Location.ConfigurationId is null ? list.AddRangeFirst(To(p).ToFList()) : list).ToImmutableArray();
+        var configurationGroupChildrenParameters = parametersByConfigurationGroup.Aggregate(FList<EditorMessages.Parameters.BaseParameter>.Empty, (list, p) => p.Location.ConfigurationId is null ? list.AddRangeFirst(To(p).ToFList()) : list).ToImmutableArray();
         // Asks the device for the currently chosen configuration of this group; only that
         // configuration, not every configuration, goes into the build.
         var currentCatalogConfiguration = device.GetCurrentConfigurationBy(configurationGroup.Id);
         // When the current configuration's id equals the group id, the node gets no child;
         // otherwise the chosen configuration becomes its single child.
-        ImmutableArray<Messages.BuildedNestedComponent> chidrenComponents = string.Equals(currentCatalogConfiguration.Id, configurationGroup.Id, StringComparison.Ordinal)
+        ImmutableArray<EditorMessages.BuildedNestedComponent> chidrenComponents = string.Equals(currentCatalogConfiguration.Id, configurationGroup.Id, StringComparison.Ordinal)
                                     ? []
                                     : [To(device, configurationGroup.Id, currentCatalogConfiguration, parametersByConfigurationGroup)];
 
-        return new Messages.NamedBuildedNestedComponent
+        return new EditorMessages.NamedBuildedNestedComponent
                {
                    Children = chidrenComponents,
                    Name = configurationGroup.Name,
@@ -273,21 +273,21 @@ internal class Translator
     /// Builds a configuration node; its child nodes are the device's current modes for this group
     /// and configuration.
     /// </summary>
-    private static Messages.NamedBuildedNestedComponent To(Domain.Device.Device device, string configurationGroupId, Domain.Device.Configuration configuration, FList<BaseParameter> parameters)
+    private static EditorMessages.NamedBuildedNestedComponent To(Domain.Device.Device device, string configurationGroupId, Domain.Device.Configuration configuration, FList<BaseParameter> parameters)
     {
         // Filters only on ConfigurationId; the group filter was already applied by the caller.
         var allConfigurationParameters = parameters.Where(parameter => string.Equals(parameter.Location.ConfigurationId, configuration.Id, StringComparison.Ordinal));
         // Parameters without a ModeId belong to the configuration node itself; values equal to
         // their defaults are dropped.
         var configurationChildrenParameters = allConfigurationParameters.Aggregate(
-                                                                            FList<Messages.BaseParameter>.Empty,
+                                                                            FList<EditorMessages.Parameters.BaseParameter>.Empty,
                                                                             (list, p) => p.Location.ModeId is null ? list.AddRangeFirst(To(p).ToFList()) : list)
                                                                         .ToImmutableArray();
         // Each current mode gets its own node, built from the configuration's full parameter set
         // so the mode step can pick its own entries.
-        ImmutableArray<Messages.BuildedNestedComponent> chidrenComponents = [..device.GetCurrentModesBy(configurationGroupId, configuration.Id).Select(mode => To(mode, allConfigurationParameters))];
+        ImmutableArray<EditorMessages.BuildedNestedComponent> chidrenComponents = [..device.GetCurrentModesBy(configurationGroupId, configuration.Id).Select(mode => To(mode, allConfigurationParameters))];
 
-        return new Messages.NamedBuildedNestedComponent
+        return new EditorMessages.NamedBuildedNestedComponent
                {
                    TargetComponentId = configuration.Id,
                    Parameters = configurationChildrenParameters,
@@ -300,21 +300,21 @@ internal class Translator
     /// Builds a leaf mode node with the changed parameters stored at this mode and at the mode's
     /// catalog display name.
     /// </summary>
-    private static Messages.NamedBuildedNestedComponent To(InputOutputMode mode, FList<BaseParameter> parameters)
+    private static EditorMessages.NamedBuildedNestedComponent To(InputOutputMode mode, FList<BaseParameter> parameters)
     {
         // Both mode id and catalog display name must match, so two modes with the same id under
         // different catalogs keep their values apart.
         var seletectedDeviceParameters = parameters
                                         .Aggregate(
-                                            FList<Messages.BaseParameter>.Empty,
+                                            FList<EditorMessages.Parameters.BaseParameter>.Empty,
                                             (list, p) => string.Equals(p.Location.ModeId, mode.Id, StringComparison.Ordinal)
                                                          && string.Equals(p.Location.CatalogDisplayName, mode.Location.CatalogDisplayName)
                                                              ? list.AddRangeFirst(To(p).ToFList()) : list);
 
         // Mode nodes never have children.
-        var channelChildrenComponents = ImmutableArray<Messages.BuildedNestedComponent>.Empty;
+        var channelChildrenComponents = ImmutableArray<EditorMessages.BuildedNestedComponent>.Empty;
 
-        return new Messages.NamedBuildedNestedComponent
+        return new EditorMessages.NamedBuildedNestedComponent
                {
                    TargetComponentId = mode.Id,
                    Parameters = seletectedDeviceParameters.ToImmutableArray(),
@@ -389,7 +389,7 @@ internal class Translator
     /// <summary>
     /// Only ModeType.Reading maps to ChannelMode.Reading; every other mode becomes Writing.
     /// </summary>
-    internal static ChannelProperty ToChannelProperty(ChannelInfo channelInfo) =>
+    internal static ChannelProperty ToChannelProperty(this ChannelInfo channelInfo) =>
         new ()
         {
             Min = channelInfo.MinValue,
@@ -419,7 +419,7 @@ internal class Translator
     /// default "5" whose bit 1 was switched on yields a bit entry for bit 1, plus a mask entry if
     /// the mask's own value no longer equals its default.
     /// </summary>
-    private static FList<Messages.BaseParameter> To(BaseParameter baseParameter)
+    private static FList<EditorMessages.Parameters.BaseParameter> To(BaseParameter baseParameter)
     {
         return baseParameter switch
         {
@@ -427,8 +427,8 @@ internal class Translator
                                        ? [CreateBuildedParameter(channelId, parameter.Value.Value, parameter.Value.DefaultValue)]
                                        : [],
             BitMaskParameter bitMaskParameter => bitMaskParameter.CreateSnapshot().BitParameters.Aggregate(
-                                                     FList<Messages.BaseParameter>.Empty,
-                                                     (acc, current) => current.Value.IsValueEqualDefault() ? acc : acc.AddLast((Messages.BaseParameter)CreateBuildedBitParameter(current.BitNumber, current.Value.Value, bitMaskParameter.ChannelInformation.Id)))
+                                                     FList<EditorMessages.Parameters.BaseParameter>.Empty,
+                                                     (acc, current) => current.Value.IsValueEqualDefault() ? acc : acc.AddLast((EditorMessages.Parameters.BaseParameter)CreateBuildedBitParameter(current.BitNumber, current.Value.Value, bitMaskParameter.ChannelInformation.Id)))
                                                 .Concat(
                                                      bitMaskParameter.Value.IsValueEqualDefault() == false && bitMaskParameter.ChannelInformation.Id is var channelId
                                                          ? [CreateBuildedParameter(channelId, bitMaskParameter.Value.Value, bitMaskParameter.Value.DefaultValue)]
@@ -566,7 +566,7 @@ internal class Translator
     /// Absent options become null in the message; build parameters never carry child parameters,
     /// and IsSwitchableAsInput is left unset.
     /// </summary>
-    private static Messages.Parameter CreateBuildedParameter(int id, Option<string> value, Option<string> defaultValue) =>
+    private static EditorMessages.Parameters.Parameter CreateBuildedParameter(int id, Option<string> value, Option<string> defaultValue) =>
         new ()
         {
             Value = value.GetOrElse(() => null),
@@ -580,7 +580,7 @@ internal class Translator
     /// A bit entry points at its mask through the mask's channel id, so the receiver can tell which
     /// mask the bit number belongs to.
     /// </summary>
-    private static Messages.BitParameter CreateBuildedBitParameter(int bitNumber, Option<string> value, int bitMaskId) =>
+    private static EditorMessages.Parameters.BitParameter CreateBuildedBitParameter(int bitNumber, Option<string> value, int bitMaskId) =>
         new ()
         {
             Value = value.GetOrElse(() => null),

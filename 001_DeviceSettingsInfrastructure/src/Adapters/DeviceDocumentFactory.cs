@@ -14,8 +14,8 @@ using UniformResourceName;
 
 namespace DeviceSettings.Infrastructure.Adapters;
 
-internal sealed class DeviceDocumentFactory(
-    [InjectAgent(InjectingAgentType.DeviceEditorPresenter)]
+internal sealed partial class DeviceDocumentFactory(
+    [InjectAgent(InjectingAgentType.PresenterManager)]
     IReplyAgent presenterManager,
     IOpenDeviceInEditorService openDeviceInEditorService) : IDocumentFactoryV2
 {

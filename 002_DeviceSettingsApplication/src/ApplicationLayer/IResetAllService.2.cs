@@ -1,7 +1,3 @@
-using AgentModel.Contract;
-using AgentModel.Messages.EventStore;
-using DeviceSettings.Application.Messages.Repositories;
-using EditorModule.MessageSystem;
 using System.Diagnostics.CodeAnalysis;
 
 namespace DeviceSettings.Application.ApplicationLayer;
@@ -10,12 +6,9 @@ namespace DeviceSettings.Application.ApplicationLayer;
 /// The parameterless ResetAll is marked obsolete; the overload takes a channel for the
 /// SuccessfulResult reply.
 /// </summary>
-public interface IResetAllService
+public partial interface IResetAllService
 {
     [SuppressMessage("Style", "VSTHRD200:Используйте суффикс \"Async\" для имен асинхронных методов", Justification = "Данный метод непосредственно реализует интерфейсный контракт")]
     [Obsolete("Следует использовать Task ResetAll(IMessageChannel<SuccessfulResult> returnChannel)")]
     Task ResetAll();
-
-    [SuppressMessage("Style", "VSTHRD200:Используйте суффикс \"Async\" для имен асинхронных методов", Justification = "Данный метод непосредственно реализует интерфейсный контракт")]
-    Task ResetAll(IMessageChannel<SuccessfulResult> returnChannel);
 }

@@ -7,7 +7,7 @@ using System.Threading.Tasks;
 
 namespace DeviceSettings.Application.ApplicationLayer
 {
-    public interface IResetAllService
+    public partial interface IResetAllService
     {
         Task ResetAll(IMessageChannel<SuccessfulResult> returnChannel);
     }

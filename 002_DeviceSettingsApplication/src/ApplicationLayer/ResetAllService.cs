@@ -12,7 +12,7 @@ using FunctionalProgramming;
 
 namespace DeviceSettings.Application.ApplicationLayer;
 
-internal sealed class ResetAllService : IResetAllService
+internal sealed partial class ResetAllService : IResetAllService
 {
     private readonly IRepositoryAgent<Domain.Device.Device> _deviceRepository;
     private readonly IRepositoryAgent<Domain.Parameter.BaseParameter>    _parameterRepository;

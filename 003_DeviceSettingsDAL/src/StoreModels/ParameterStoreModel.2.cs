@@ -1,6 +1,5 @@
 /*
- * Holds one stored setting as an immutable record whose four init-only properties are all set by
- * the constructor.
+ * The JSON polymorphism of the stored setting record; its properties are in ParameterStoreModel.cs.
  */
 using System.Text.Json.Serialization;
 
@@ -12,29 +11,4 @@ namespace DeviceSettings.DAL.StoreModels;
 [JsonDerivedType(typeof(ParameterStoreModel), "parameter")]
 [JsonDerivedType(typeof(BitMaskParameterStoreModel), "bitMaskParameter")]
 [JsonPolymorphic(UnknownDerivedTypeHandling = JsonUnknownDerivedTypeHandling.FallBackToBaseType)]
-internal record ParameterStoreModel
-{
-    /// <summary>
-    /// System.Text.Json deserializes through this only public constructor, binding its parameters
-    /// to the properties by name.
-    /// </summary>
-    public ParameterStoreModel(
-        ParameterLocationStoreModel location,
-        int channelId,
-        string? description, 
-        string? value)
-    {
-        Location = location;
-        Value = value;
-        ChannelId = channelId;
-        Description = description;
-    }
-
-    public ParameterLocationStoreModel Location { get; init; }
-
-    public string? Value { get; init; }
-
-    public string? Description { get; init; }
-
-    public int ChannelId { get; init; }
-}
+internal partial record ParameterStoreModel;

@@ -5,7 +5,7 @@ using DeviceSettings.Application.BoundaryObjects;
 
 namespace DeviceSettings.DAL.StoreModels;
 
-internal record ParameterStoreModel(
+internal partial record ParameterStoreModel(
   ParameterLocationStoreModel Location,
   int ChannelId,
   string Description,

@@ -6,6 +6,7 @@
  */
 using Avalonia;
 using Avalonia.Controls;
+using Avalonia.Controls.Models.TreeDataGrid;
 using Avalonia.Input;
 using Avalonia.Xaml.Interactivity;
 using System.Windows.Input;
@@ -54,13 +55,13 @@ internal sealed class TreeDataGridRowExpandedChangedBehavior :
         source.RowCollapsed -= OnRowCollapsed;
     }
 
-    private void OnRowExpanded(object sender, TreeDataGridRowModelEventArgs e)
+    private void OnRowExpanded(object? sender, RowEventArgs<HierarchicalRow<object>> e)
     {
         // A null command is skipped by the null-conditional call, so the event is simply dropped.
         ChangeExpandingCommand?.Execute(e.Row.Model);
     }
 
-    private void OnRowCollapsed(object sender, TreeDataGridRowModelEventArgs e)
+    private void OnRowCollapsed(object? sender, RowEventArgs<HierarchicalRow<object>> e)
     {
         // The collapse event runs the same command as expansion and passes the same kind of
         // argument.

@@ -381,7 +381,7 @@ internal sealed class DeviceEditorPresenter : TabDocument, IAgent<IDeviceEditorP
         ViewModel.ConfigurationGroups.FirstOrDefault(group => group.Settings
                 .SelectMany(setting => setting.Parameters)
                 .SelectMany(parameter => parameter is BitMaskParameterViewModel mask
-                    ? mask.BitParameters.Select(bit => bit).Prepend(mask)
+                    ? mask.BitParameters.Select(bit => bit).Prepend<BaseParameterViewModel>(mask)
                     : [parameter])
                 .Any(p => p.ParameterUId == parameterUId));
 
@@ -409,7 +409,7 @@ internal sealed class DeviceEditorPresenter : TabDocument, IAgent<IDeviceEditorP
             .SelectMany(group => group.Settings)
             .SelectMany(ioSetting => ioSetting.Parameters)
             .SelectMany(parameter => parameter is BitMaskParameterViewModel mask
-                ? mask.BitParameters.Select(bit => bit).Prepend(mask)
+                ? mask.BitParameters.Select(bit => bit).Prepend<BaseParameterViewModel>(mask)
                 : [parameter])
             .SingleOrDefault(p => p.ParameterUId == parameterUId)
             .AsOption();

@@ -232,7 +232,7 @@ namespace DeviceSettings.Application.ApplicationLayer.BuildDeviceSaga
             return _lspGatewayAdapter.Send(new PullDiagnostic(parameterUId, diagnostics =>
                 (_userErrors = _userErrors.AddRange(
                         diagnostics.Aggregate(ImmutableArray<UserProjectError>.Empty,
-                            (acc, current) => current.Type != Diagnostic_Type.Error
+                            (acc, current) => current.Type != DiagnosticType.Error
                                 ? acc
                                 : acc.Add(new UserProjectError(current.Message, string.Empty,
                                     new ErrorCode(ErrorCategory.Project, 2))))))

@@ -119,10 +119,10 @@ internal sealed class ChangeConfigurationOrchestrator : Orchestrator {
                     .Tap(device => device.Execute(new ChangeConfiguration(_context.NewConfigurationId, _context.ConfigurationGroupId)))
                     .Tap(device => _newConfiguration = device.GetCurrentConfigurationBy(_context.ConfigurationGroupId))
                     .Tap(device => _newCurrentConfigurationModes = device.GetCurrentModesBy(_context.ConfigurationGroupId, _context.NewConfigurationId))
-                    .Tap(device => _newConfigurationModes = device.GetConfigurationModes(_context.ConfigurationGroupId, _context.ConfigurationGroupId))
+                    .Tap(device => _newConfigurationModes = device.GetConfigurationModes(_context.NewConfigurationId, _context.ConfigurationGroupId))
                     .Tap(device => _currentParametersSpecification = new ParameterLocationSpecification(device.ConfigurationGroups, device.GetCurrentConfigurations(), device.GetCurrentModes(), device.UniqueId)),
             null,
-            continueAggregation: ContinueSaga,
+            onSuccess: ContinueSaga,
             e => SagaFailure()
         )
     );
@@ -136,7 +136,7 @@ internal sealed class ChangeConfigurationOrchestrator : Orchestrator {
             _context.DeviceComponentUId,
             option => option.ThrowIfNone<InvalidOperationException>().Tap(device => device.Execute(new ChangeConfiguration(_oldConfigurationId.Unwrap(), _context.ConfigurationGroupId))),
             null,
-            continueAggregation: CompensateSaga,
+            onSuccess: CompensateSaga,
             e => SagaFailure()
         )
     );

@@ -129,7 +129,7 @@ internal sealed class ChangeModeOrchestrator : Orchestrator
                     .Tap(_ => _currentParametersSpecification = new ParameterLocationSpecification(
                         device.ConfigurationGroups, device.GetCurrentConfigurations(), device.GetCurrentModes(),
                         device.UniqueId)).Ignore()),
-            domainEventHandler: null,
+            handler: null,
             ContinueSaga,
             _ => SagaFailure()));
     }
@@ -143,7 +143,7 @@ internal sealed class ChangeModeOrchestrator : Orchestrator
                 .Tap(device => device.Execute(new Domain.Device.Commands.ChangeMode(
                     new ModeLocation(_context.ConfigurationGroupId, _context.ConfigurationId,
                         _context.CatalogDisplayName), _oldModeId.Unwrap()))),
-            domainEventHandler: null,
+            handler: null,
             CompensateSaga,
             _ => SagaFailure()));
     }
@@ -215,7 +215,7 @@ internal sealed class ChangeModeOrchestrator : Orchestrator
                     parameterOption => parameterOption.Tap(baseParameter =>
                         baseParameter.Execute(new UpdateInvalidValueParameterErrors(
                             CreateParameterErrorsBy(diagnostics)))),
-                    domainEventHandler: null,
+                    handler: null,
                     _ =>
                         (parameter as BitMaskParameter).AsOption()
                             .Match(
@@ -244,7 +244,7 @@ internal sealed class ChangeModeOrchestrator : Orchestrator
                     parameterOption => parameterOption.Tap(baseParameter =>
                         baseParameter.Execute(new UpdateInvalidValueBitErrors(bitParameterUId,
                             CreateParameterErrorsBy(diagnostics)))),
-                    domainEventHandler: null,
+                    handler: null,
                     _ => bitMaskTrigger.Signal(),
                     bitMaskTrigger.SignalError));
             }))

@@ -24,7 +24,6 @@ using DeviceSettings.Application.Domain.Parameter.Events;
 using DeviceSettings.Application.Messages;
 using DeviceSettings.Application.Messages.DevicePresenter;
 using DeviceSettings.Application.Messages.Repositories;
-using DeviceSettings.Application.Exceptions;
 using EditorModule.Messages.Commands;
 using EditorModule.Messages.Events;
 using EditorModule.MessageSystem;
@@ -399,6 +398,6 @@ internal sealed class ChangeParameterPropertyOrchestrator : Orchestrator
     {
        return allParameters.Any(parameter => parameter is BitMaskParameter bitMask
             ? !bitMask.Errors.IsEmpty || bitMask.GetBitUIds().Any(bitUId => !bitMask.GetBitErrorsBy(bitUId).IsEmpty)
-            : parameter.HasErrors());
+            : parameter.HasErrors<ParameterError>());
     }
 }

@@ -148,8 +148,8 @@ namespace DeviceSettings.Application.ApplicationLayer.RollbackDeviceChangesSaga
 					 return _failedReason.Tap(_ => CompensateSaga());
 				 })
 					.Ignore(),
-				onReply: ContinueSaga,
-				onError: ex =>
+				onSuccess: ContinueSaga,
+				onFailure: ex =>
 						{
 							// An error reported by the repository itself is handled the same way
 							// as a failing callback.
@@ -174,8 +174,8 @@ namespace DeviceSettings.Application.ApplicationLayer.RollbackDeviceChangesSaga
 					.Tap(device => RollbackModes(device, _deviceBeforeRollback.Unwrap()))
 					.Ignore();
 			}, 
-			onReply: CompensateSaga,
-			onError: ex =>
+			onSuccess: CompensateSaga,
+			onFailure: ex =>
 			 {
 				 _failedReason = ex;
 				 return _failedReason.Tap(_ => CriticalCompensationFailure());
@@ -211,8 +211,8 @@ namespace DeviceSettings.Application.ApplicationLayer.RollbackDeviceChangesSaga
 										              .Where(_ => baseParameter is BitMaskParameter)
 										              .Tap(lastSavedSnapshot => RollbackBitsOfMask((BitMaskParameter)baseParameter, (BitMaskParameterSnapshot)lastSavedSnapshot))
 										              .MatchAll(() => _deviceParameters = _deviceParameters.AddLast(baseParameter))),
-							     onReply: _ => ContinueSaga(),
-							     onError: CompensateSaga))));
+							     onSuccess: _ => ContinueSaga(),
+							     onFailure: CompensateSaga))));
 		}
 
 		/// <summary>
@@ -372,17 +372,17 @@ namespace DeviceSettings.Application.ApplicationLayer.RollbackDeviceChangesSaga
 																					mainTrigger),
 																				mainTrigger.SignalError)))
 										.Tap(tuple => tuple.bitUIds.ForEach(bitUId => _lspGatewayAdapter.Send(new RegisterParameter(
-																																   UniqueId: bitUId,
-																																   ChannelProperty: bitMask
+																																   parameterUId: bitUId,
+																																   channelProperty: bitMask
 																													                   .GetBitChannelInfoBy(bitUId)
 																													                   .ToChannelProperty(),
-																																   ByteValue: bitMask.GetBitValueBy(bitUId).GetCurrentValue(),
-																																   onRegistered: _ =>
+																																   value: bitMask.GetBitValueBy(bitUId).GetCurrentValue(),
+																																   onSuccess: _ =>
 																																					 PullBitDiagnostics(
 																																						 bitMask.UniqueId,
 																																						 bitUId,
 																																						 tuple.mainTrigger),
-																																   onError: tuple.mainTrigger.SignalError))))
+																																   onFailure: tuple.mainTrigger.SignalError))))
 										.Ignore();
 
 		/// <summary>
@@ -407,8 +407,8 @@ namespace DeviceSettings.Application.ApplicationLayer.RollbackDeviceChangesSaga
 		/// </summary>
 		private Task NotifyAboutParameterValueChanged(System.Guid parameterUId, ParameterValue value, Trigger trigger) =>
 			_lspGatewayAdapter.Send(new ParameterValueChanged(
-				UniqueId: parameterUId,
-				ByteValue: value.GetCurrentValue()))
+				parameterUId: parameterUId,
+				newValue: value.GetCurrentValue()))
 							  .Then(() => PullParameterDiagnostic(parameterUId, trigger));
 
 		/// <summary>
@@ -417,14 +417,14 @@ namespace DeviceSettings.Application.ApplicationLayer.RollbackDeviceChangesSaga
 		/// </summary>
 		private Task RegisterParameter(System.Guid parameterUId, ParameterValue value, ChannelInfo channelInfo, Trigger trigger) =>
 			_lspGatewayAdapter.Send(new RegisterParameter(
-				UniqueId: parameterUId,
-				ChannelProperty: channelInfo.ToChannelProperty(),
-				ByteValue: value.GetCurrentValue(),
-				onRegistered: _ =>
+				parameterUId: parameterUId,
+				channelProperty: channelInfo.ToChannelProperty(),
+				value: value.GetCurrentValue(),
+				onSuccess: _ =>
 							  PullParameterDiagnostic(
 								  parameterUId,
 								  trigger),
-				onError: trigger.SignalError));
+				onFailure: trigger.SignalError));
 
 		/// <summary>
 		/// Diagnostics for a bit are stored on its owning mask, found by bitMaskUId, under the
@@ -444,9 +444,9 @@ namespace DeviceSettings.Application.ApplicationLayer.RollbackDeviceChangesSaga
 												   _failedReason = exception;
 												   return _failedReason.Tap(_ => trigger.SignalError());
 											   }),
-											   onReply: _ => trigger.Signal(),
-											   onError: trigger.SignalError))),
-				onError: trigger.Signal));
+											   onSuccess: _ => trigger.Signal(),
+											   onFailure: trigger.SignalError))),
+				onFailure: trigger.Signal));
 
 		/// <summary>
 		/// Same flow as for a bit, but the errors are stored on the parameter itself.
@@ -464,9 +464,9 @@ namespace DeviceSettings.Application.ApplicationLayer.RollbackDeviceChangesSaga
 												   _failedReason = exception;
 												   return _failedReason.Tap(_ => trigger.SignalError());
 											   }),
-											   onReply: _ => trigger.Signal(),
-											   onError: trigger.SignalError))),
-				onError: trigger.Signal));
+											   onSuccess: _ => trigger.Signal(),
+											   onFailure: trigger.SignalError))),
+				onFailure: trigger.Signal));
 
 		/// <summary>
 		/// Signals once the language service confirms unregistration; no diagnostics are pulled for
@@ -474,10 +474,10 @@ namespace DeviceSettings.Application.ApplicationLayer.RollbackDeviceChangesSaga
 		/// </summary>
 		private Task UnregisterParameter(System.Guid parameterUId, Trigger trigger) =>
 			_lspGatewayAdapter.Send(new UnregisterParameter(
-				UniqueId: parameterUId,
-				onUnregistered: _ =>
+				parameterUId: parameterUId,
+				onSuccess: _ =>
 								trigger.Signal(),
-				onError: trigger.SignalError));
+				onFailure: trigger.SignalError));
 
 		/// <summary>
 		/// Keeps only diagnostics of type Error, each turned into an InvalidValueError with its

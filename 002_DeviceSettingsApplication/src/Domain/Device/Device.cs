@@ -222,10 +222,10 @@ public sealed class Device : AggregateRoot<Guid>
             // No comparison with the previous configuration is made, so the event is recorded even
             // when it stays the same.
             RecordEvent(new ConfigurationChanged(
-                AddedModes: modes,
-                RemovedModes: removedModes,
-                CurrentConfiguration: newConfiguration,
-                DeviceUId: UniqueId));
+                configurationModes: modes,
+                currentConfigurationModes: removedModes,
+                newConfiguration: newConfiguration,
+                deviceUId: UniqueId));
         }, () => throw new InvalidOperationException());
     }
 
@@ -275,8 +275,8 @@ public sealed class Device : AggregateRoot<Guid>
         // InvalidOperationException is thrown and no ModeChanged is recorded.
         var mode = FindMode(command.Location, command.NewModeId).Match(mode => mode, () => throw new InvalidOperationException());
         RecordEvent(new ModeChanged(
-            NewMode: mode,
-            DeviceUId: UniqueId));
+            newMode: mode,
+            deviceUId: UniqueId));
     }
 
     private void RegisterHandlers()

@@ -1,0 +1,6 @@
+/*
+ * Marks the messages that the serializer handles.
+ */
+namespace DeviceSettings.Application.Messages.Serializer;
+
+internal interface ISerializerMessage;
