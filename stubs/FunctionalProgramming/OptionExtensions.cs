@@ -58,8 +58,6 @@ public static class OptionExtensions
     public static async Task Match<T>(this Task<Option<T>> task, Func<T, Task> some, Func<Task> none)
         => await (await task).Match(some, none);
 
-    public static async Task<R> Match<T, R>(this Task<Option<T>> task, Func<T, R> some, Func<R> none)
-        => (await task).Match(some, none);
 
     public static async Task<Result<T>> ToResult<T>(this Task<Option<T>> task, Func<Exception> error)
     {

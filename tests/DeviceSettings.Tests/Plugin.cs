@@ -63,6 +63,13 @@ internal sealed class Plugin : IDisposable
         return task.Result;
     }
 
+    /// <summary>The file's text, or "" while it is missing or being written.</summary>
+    public static string ReadFile(string path)
+    {
+        try { return File.ReadAllText(path); }
+        catch (IOException) { return ""; }
+    }
+
     /// <summary>Runs the UI loop until the condition holds: the agents and sagas answer on it.</summary>
     public static void WaitUntil(Func<bool> condition, int seconds = 10)
     {
@@ -77,4 +84,33 @@ internal sealed class Plugin : IDisposable
     }
 
     public void Dispose() => Kernel.Dispose();
+}
+
+internal static class PluginJobs
+{
+    /// <summary>Creates "Device1" from the sample catalog; returns its component id.</summary>
+    public static Guid CreateDevice(this Plugin plugin, string name = "Device1")
+    {
+        var componentUId = Guid.NewGuid();
+        var result = plugin.Send<EditorModule.Messages.CommandResults.CreateComponentResult>(channel =>
+            new EditorModule.Messages.Commands.CreateComponentCommand(channel)
+            {
+                ComponentUId = componentUId, ComponentName = name, ComponentPath = plugin.ProjectFolder, TargetComponents = Plugin.Catalog(),
+            });
+        Assert.IsType<EditorModule.Messages.CommandResults.CreateComponentResult>(result);
+        return componentUId;
+    }
+
+    /// <summary>Opens the device's tab as the host does: the document the factory returns, drawn in a window.</summary>
+    public static (DeviceSettings.Infrastructure.Adapters.Presenters.DeviceEditorPresenter Presenter, Avalonia.Controls.Window Window) OpenTab(this Plugin plugin, Guid componentUId)
+    {
+        var task = plugin.DocumentFactory.CreateDocument(componentUId);
+        Plugin.WaitUntil(() => task.IsCompleted);
+        if (task.IsFaulted) throw new Exception(string.Join("\n", plugin.Errors), task.Exception);
+        var document = task.Result;
+        var window = new Avalonia.Controls.Window { Width = 1600, Height = 900, Content = new Avalonia.Controls.ContentControl { Content = document } };
+        window.Show();
+        Plugin.WaitUntil(() => true);
+        return ((DeviceSettings.Infrastructure.Adapters.Presenters.DeviceEditorPresenter)document, window);
+    }
 }

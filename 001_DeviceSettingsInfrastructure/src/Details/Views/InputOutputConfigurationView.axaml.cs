@@ -40,7 +40,7 @@ public partial class InputOutputConfigurationView : UserControl {
           new TemplateColumn<object>(TextResources.Parameter, "ParameterName", null, new GridLength(200), Options(150)),
           parameter => (parameter as BitMaskParameterViewModel)?.BitParameters,
           parameter => parameter is BitMaskParameterViewModel,
-          parameter => parameter is BitMaskParameterViewModel && ((BitMaskParameterViewModel)parameter).IsExpanded),
+          parameter => ((BitMaskParameterViewModel)parameter).IsExpanded),
         new TemplateColumn<object>(TextResources.ValueOrVariable, "ParameterValue", "ParameterEditValue", new GridLength(200), Options(200)),
         new TemplateColumn<object>(TextResources.ModeType, "ParameterMode", null, new GridLength(200), Options(150)),
         new TemplateColumn<object>(TextResources.DataType, "ParameterDataType", null, new GridLength(200), Options(150)),
