@@ -97,6 +97,12 @@ public readonly struct Option<T> : IEquatable<Option<T>>
 
     public bool Equals(Option<T> other) => Equals(other, EqualityComparer<T>.Default);
 
+    /// <summary>
+    /// Whether the option stands for <paramref name="value"/>: its content equals it, or it is empty
+    /// (nothing set, so the value stands).
+    /// </summary>
+    public bool Equals(T value, IEqualityComparer<T> comparer) => !_isSome || comparer.Equals(_value, value);
+
     public override bool Equals(object? obj) => obj is Option<T> other && Equals(other);
 
     public override int GetHashCode() => _isSome ? EqualityComparer<T>.Default.GetHashCode(_value!) : 0;

@@ -6,7 +6,10 @@ using AgentModel.Contract;
 using AgentModel.Implementations;
 using Avalonia.Controls.Templates;
 using DeviceSettings.Infrastructure;
+using DeviceSettings.Infrastructure.Adapters.ViewModels;
 using EditorModule.Messages;
+using EditorModule.Messages.CommandResults;
+using EditorModule.Messages.Commands;
 using EditorModule.Messages.Events;
 using EditorModule.MessageSystem;
 using LanguageServerGateway.Contract;
@@ -101,6 +104,47 @@ internal static class PluginJobs
         return componentUId;
     }
 
+    /// <summary>Edits a parameter's value, or one bit's, as the value box does when it is left.</summary>
+    public static void EditValue(this DeviceSettings.Infrastructure.Adapters.Presenters.DeviceEditorPresenter presenter, string name, string value)
+    {
+        var parameter = presenter.InputOutputPresenter.ViewModel.Settings.SelectMany(s => s.Parameters)
+            .SelectMany(p => p is BitMaskParameterViewModel mask ? mask.BitParameters.Prepend<BaseParameterViewModel>(mask) : [p])
+            .Single(p => p.Name == name);
+        parameter.Value = value;
+        presenter.InputOutputPresenter.ChangeParameterValueCommand.Execute(parameter);
+        Plugin.WaitUntil(() => presenter.Title.EndsWith('*'));
+        Thread.Sleep(100);
+        Plugin.WaitUntil(() => true);
+    }
+
+    /// <summary>The parameters of the device's build result, by id (bits as "mask.bit").</summary>
+    public static Dictionary<string, string?> Build(this Plugin plugin, Guid componentUId)
+    {
+        var result = Assert.IsType<BuildComponentResult>(plugin.Send<BuildComponentResult>(channel => new BuildComponentCommand(channel) { ComponentUId = componentUId }));
+        var values = new Dictionary<string, string?>();
+        void Collect(IEnumerable<EditorModule.Messages.Parameters.BaseParameter> parameters, string prefix)
+        {
+            foreach (var parameter in parameters)
+                switch (parameter)
+                {
+                    case EditorModule.Messages.Parameters.Parameter p: values[$"{prefix}{p.Id}"] = p.Value; Collect(p.ChildrenParameters, $"{prefix}{p.Id}."); break;
+                    case EditorModule.Messages.Parameters.BitParameter b: values[$"{prefix}{b.BitmaskId}.{b.BitNumber}"] = b.Value; break;
+                }
+        }
+        void Walk(IEnumerable<BuildedNestedComponent> children, string path)
+        {
+            foreach (var child in children.OfType<NamedBuildedNestedComponent>())
+            {
+                Collect(child.Parameters, $"{path}/{child.Name}:");
+                Walk(child.Children, $"{path}/{child.Name}");
+            }
+        }
+        var root = Assert.IsType<BuildedStandardComponent>(result.BuildedComponent);
+        Collect(root.Parameters, "");
+        Walk(root.Children, "");
+        return values;
+    }
+
     /// <summary>Opens the device's tab as the host does: the document the factory returns, drawn in a window.</summary>
     public static (DeviceSettings.Infrastructure.Adapters.Presenters.DeviceEditorPresenter Presenter, Avalonia.Controls.Window Window) OpenTab(this Plugin plugin, Guid componentUId)
     {
@@ -110,7 +154,7 @@ internal static class PluginJobs
         var document = task.Result;
         var window = new Avalonia.Controls.Window { Width = 1600, Height = 900, Content = new Avalonia.Controls.ContentControl { Content = document } };
         window.Show();
-        Plugin.WaitUntil(() => true);
+        Plugin.WaitUntil(() => document.Title.Length > 0 && !document.Title.EndsWith('*'));
         return ((DeviceSettings.Infrastructure.Adapters.Presenters.DeviceEditorPresenter)document, window);
     }
 }

@@ -1,0 +1,136 @@
+using Avalonia.Headless.XUnit;
+using DeviceSettings.Infrastructure.Adapters.ViewModels;
+using EditorModule.Messages.CommandResults;
+using EditorModule.Messages.CommandResults.OnlineMode;
+using EditorModule.Messages.Commands;
+using EditorModule.Messages.Commands.OnlineMode;
+using EditorModule.Messages.Events;
+using EditorModule.MessageSystem;
+
+namespace DeviceSettings.Tests;
+
+public class HostCommandTests
+{
+    [AvaloniaFact]
+    public void Build_gives_the_build_tree_with_the_edited_value()
+    {
+        using var plugin = new Plugin();
+        var componentUId = plugin.CreateDevice();
+        var (presenter, _) = plugin.OpenTab(componentUId);
+        presenter.EditValue("Cycle time, ms", "25");
+
+        var values = plugin.Build(componentUId);
+
+        Assert.Equal(new Dictionary<string, string?> { ["/Device_Cpu:1"] = "25" }, values);
+        Assert.Empty(plugin.Errors);
+    }
+
+    [AvaloniaFact]
+    public void Build_reports_a_user_project_error_while_a_value_has_an_error()
+    {
+        using var plugin = new Plugin();
+        var componentUId = plugin.CreateDevice();
+        var (presenter, _) = plugin.OpenTab(componentUId);
+        presenter.EditValue("Cycle time, ms", "5000");
+
+        var result = plugin.Send<BuildComponentResult>(channel => new BuildComponentCommand(channel) { ComponentUId = componentUId });
+
+        Assert.IsType<UserProjectErrorResult>(result);
+    }
+
+    [AvaloniaFact]
+    public void Open_from_file_shows_the_saved_values_bits_and_descriptions()
+    {
+        string file;
+        using (var first = new Plugin())
+        {
+            var componentUId = first.CreateDevice();
+            var (presenter, _) = first.OpenTab(componentUId);
+            presenter.EditValue("Cycle time, ms", "25");
+            presenter.EditValue("Log errors", "TRUE");
+            var watchdog = presenter.InputOutputPresenter.ViewModel.Settings.SelectMany(s => s.Parameters).Single(p => p.Name == "Watchdog");
+            watchdog.Description = "checked";
+            presenter.InputOutputPresenter.ChangeParameterDescriptionCommand.Execute(watchdog);
+            Plugin.WaitUntil(() => true);
+            first.Send<SuccessfulResult>(channel => new SaveComponentCommand(channel) { ComponentUId = componentUId });
+            file = Path.Combine(first.ProjectFolder, "Device", "Device1.json");
+            Plugin.WaitUntil(() => Plugin.ReadFile(file).Contains("checked"));
+        }
+
+        using var plugin = new Plugin();
+        var openedUId = Guid.NewGuid();
+        var result = plugin.Send<SuccessfulResult>(channel => new OpenComponentFromFileCommand(channel)
+        {
+            ComponentUId = openedUId, FileNames = [file], TargetComponents = Plugin.Catalog(),
+        });
+
+        Assert.IsType<OpenComponentFromFileResult>(result);
+        var (opened, _) = plugin.OpenTab(openedUId);
+        var parameters = opened.InputOutputPresenter.ViewModel.Settings.SelectMany(s => s.Parameters).ToList();
+        Assert.Equal("25", parameters.Single(p => p.Name == "Cycle time, ms").Value);
+        Assert.Equal("checked", parameters.Single(p => p.Name == "Watchdog").Description);
+        Assert.Equal("TRUE", parameters.OfType<BitMaskParameterViewModel>().Single().BitParameters.Single(b => b.Name == "Log errors").Value);
+        Assert.Empty(plugin.Errors);
+    }
+
+    [AvaloniaFact]
+    public void Verify_reports_an_error_event_for_a_bit_mask_with_a_multiple_entry()
+    {
+        using var plugin = new Plugin();
+        var componentUId = plugin.CreateDevice();
+        var (presenter, _) = plugin.OpenTab(componentUId);
+        presenter.EditValue("Options", "3");
+        presenter.EditValue("Log errors", "TRUE");
+        plugin.Events.Clear();
+
+        var result = plugin.Send<SuccessfulResult>(channel => new VerifyComponentCommand(channel) { ComponentUId = componentUId });
+
+        Assert.IsAssignableFrom<SuccessfulResult>(result);
+        Plugin.WaitUntil(() => plugin.Events.OfType<ComponentErrorDetectedEvent>().Any());
+    }
+
+    [AvaloniaFact]
+    public void Rollback_brings_back_the_saved_values()
+    {
+        using var plugin = new Plugin();
+        var componentUId = plugin.CreateDevice();
+        var (presenter, _) = plugin.OpenTab(componentUId);
+        presenter.EditValue("Cycle time, ms", "25");
+
+        var result = plugin.Send<RollbackComponentChangesResult>(channel => new RollbackComponentChangesCommand(channel) { ComponentUId = componentUId });
+
+        Assert.IsType<RollbackComponentChangesResult>(result);
+        Assert.DoesNotContain(plugin.Build(componentUId), v => v.Value == "25");
+        Assert.Empty(plugin.Errors);
+    }
+
+    [AvaloniaFact]
+    public void Reset_clears_the_plugin_so_a_device_can_be_created_again()
+    {
+        using var plugin = new Plugin();
+        plugin.CreateDevice();
+
+        var result = plugin.Send<SuccessfulResult>(channel => new ResetCommand(channel));
+
+        Assert.IsAssignableFrom<SuccessfulResult>(result);
+        var (presenter, _) = plugin.OpenTab(plugin.CreateDevice("Device2"));
+        Assert.NotEmpty(presenter.InputOutputPresenter.ViewModel.Settings.SelectMany(s => s.Parameters));
+        Assert.Empty(plugin.Errors);
+    }
+
+    [AvaloniaFact]
+    public void Online_mode_locks_editing_until_it_is_disabled()
+    {
+        using var plugin = new Plugin();
+        var (presenter, _) = plugin.OpenTab(plugin.CreateDevice());
+        var parameter = presenter.InputOutputPresenter.ViewModel.Settings.SelectMany(s => s.Parameters).First();
+
+        Assert.IsType<EnableOnlineModeResult>(plugin.Send<EnableOnlineModeResult>(channel => new EnableOnlineModeCommand(channel)));
+        Plugin.WaitUntil(() => presenter.ViewModel.IsOnlineModeEnabled);
+        Assert.False(presenter.InputOutputPresenter.ChangeParameterValueCommand.CanExecute(parameter));
+
+        Assert.IsType<DisableOnlineModeResult>(plugin.Send<DisableOnlineModeResult>(channel => new DisableOnlineModeCommand(channel)));
+        Plugin.WaitUntil(() => !presenter.ViewModel.IsOnlineModeEnabled);
+        Assert.True(presenter.InputOutputPresenter.ChangeParameterValueCommand.CanExecute(parameter));
+    }
+}
