@@ -162,10 +162,12 @@ public sealed class Device : AggregateRoot<Guid>
             configuration => configuration, () => throw new InvalidOperationException());
 
     /// <summary>
-    /// Unlike GetCurrentConfigurations this uses AddLast and keeps enumeration order; a current id
-    /// with no matching mode at its location throws InvalidOperationException.
+    /// Unlike GetCurrentConfigurations this uses AddLast and keeps enumeration order; only the
+    /// modes of each group's current configuration count, and a current id with no matching mode at
+    /// its location throws InvalidOperationException.
     /// </summary>
     internal FList<InputOutputMode> GetCurrentModes() => _currentModes
+        .Where(current => string.Equals(_currentConfigurations.GetValueOrDefault(current.Key.ConfigurationGroupId), current.Key.ConfigurationId, StringComparison.Ordinal))
         .Aggregate(FList<InputOutputMode>.Empty, (subResult, current) => FindMode(current.Key, current.Value).Match(
             subResult.AddLast, () => throw new InvalidOperationException()));
 
