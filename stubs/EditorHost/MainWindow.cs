@@ -53,7 +53,7 @@ public sealed class MainWindow : Window
         AddButton("Build", () => OnSelected(id => Send<BuildComponentResult>(c => new BuildComponentCommand(c) { ComponentUId = id })));
         AddButton("Verify", () => OnSelected(id => Send<SuccessfulResult>(c => new VerifyComponentCommand(c) { ComponentUId = id })));
         AddButton("Rollback", () => OnSelected(id => Send<RollbackComponentChangesResult>(c => new RollbackComponentChangesCommand(c) { ComponentUId = id })));
-        AddButton("Reset", async () => { await Send<SuccessfulResult>(c => new ResetCommand(c)); _tabs.Items.Clear(); });
+        AddButton("Reset", async () => { await Send<SuccessfulResult>(c => new ResetCommand(c)); _tabs.Items.Clear(); _files.Clear(); });
         AddButton("Online mode on", () => Send<EnableOnlineModeResult>(c => new EnableOnlineModeCommand(c)));
         AddButton("Online mode off", () => Send<DisableOnlineModeResult>(c => new DisableOnlineModeCommand(c)));
 
@@ -81,6 +81,15 @@ public sealed class MainWindow : Window
     private async Task OpenDevice()
     {
         var file = _path.Text?.Trim() ?? "";
+        // A file of a component the project already holds only opens that component's tab again.
+        var known = _files.FirstOrDefault(entry => entry.Value == file);
+        if (known.Value is not null)
+        {
+            var tab = _tabs.Items.OfType<TabItem>().FirstOrDefault(t => (t.Content as TabDocument)?.UniqueId == known.Key);
+            if (tab is not null) _tabs.SelectedItem = tab;
+            else await OpenTab(known.Key, file);
+            return;
+        }
         var result = await Send<SuccessfulResult>(c => new OpenComponentFromFileCommand(c)
         {
             ComponentUId = Guid.NewGuid(), FileNames = [file], TargetComponents = Catalog(),
