@@ -1,5 +1,4 @@
 // Part of the stand-in for the maker's agent (actor) library: the agent contracts.
-using System.Runtime.CompilerServices;
 
 namespace AgentModel.Contract;
 
@@ -47,8 +46,6 @@ public sealed class StopWaiting
     internal StopWaiting(Task completion) => Completion = completion;
 
     public Task Completion { get; }
-
-    public TaskAwaiter GetAwaiter() => Completion.GetAwaiter();
 }
 
 /// <summary>A diagnostic line sent to a log agent.</summary>
@@ -62,7 +59,4 @@ public sealed class LogMessage
 
     public string Source { get; }
     public string Text { get; }
-    public DateTimeOffset Time { get; } = DateTimeOffset.Now;
-
-    public override string ToString() => $"{Time:HH:mm:ss.fff} [{Source}] {Text}";
 }
