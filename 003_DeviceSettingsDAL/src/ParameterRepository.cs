@@ -53,9 +53,9 @@ internal sealed class ParameterRepository
 
     private async Task Handle(Initialize command)
     {
-        // Seeding is allowed only on an empty repository, so a second Initialize without a
-        // ResetRepository in between throws.
-        if (_parameters.Count > 0)
+        // Each device seeds its own parameters; seeding a parameter the repository already holds
+        // throws.
+        if (command.Parameters.Any(parameter => _parameters.ContainsKey(parameter.UniqueId)))
             throw new InvalidOperationException();
 
         foreach (var parameter in command.Parameters)

@@ -105,16 +105,31 @@ public class HostCommandTests
     }
 
     [AvaloniaFact]
-    public void Reset_clears_the_plugin_so_a_device_can_be_created_again()
+    public void Reset_clears_the_plugins_devices()
     {
         using var plugin = new Plugin();
-        plugin.CreateDevice();
+        var componentUId = plugin.CreateDevice();
 
         var result = plugin.Send<SuccessfulResult>(channel => new ResetCommand(channel));
 
         Assert.IsAssignableFrom<SuccessfulResult>(result);
-        var (presenter, _) = plugin.OpenTab(plugin.CreateDevice("Device2"));
-        Assert.NotEmpty(presenter.InputOutputPresenter.ViewModel.Settings.SelectMany(s => s.Parameters));
+        Assert.IsNotType<BuildComponentResult>(plugin.Send<BuildComponentResult>(channel => new BuildComponentCommand(channel) { ComponentUId = componentUId }));
+    }
+
+    [AvaloniaFact]
+    public void A_second_device_in_the_same_project_gets_and_saves_its_own_parameters()
+    {
+        using var plugin = new Plugin();
+        var first = plugin.CreateDevice();
+        var second = plugin.CreateDevice("Device2");
+        var (presenter, _) = plugin.OpenTab(second);
+        presenter.EditValue("Cycle time, ms", "25");
+
+        plugin.Send<SuccessfulResult>(channel => new SaveComponentCommand(channel) { ComponentUId = second });
+
+        Plugin.WaitUntil(() => Plugin.ReadFile(Path.Combine(plugin.ProjectFolder, "Device", "Device2.json")).Contains("\"25\""));
+        Assert.Equal("25", plugin.Build(second)["/Device_Cpu:1"]);
+        Assert.Empty(plugin.Build(first));
         Assert.Empty(plugin.Errors);
     }
 
