@@ -1,4 +1,6 @@
+using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
+using Avalonia.VisualTree;
 using DeviceSettings.Infrastructure.Adapters.ViewModels;
 using EditorModule.Messages.CommandResults;
 using EditorModule.Messages.CommandResults.OnlineMode;
@@ -137,15 +139,18 @@ public class HostCommandTests
     public void Online_mode_locks_editing_until_it_is_disabled()
     {
         using var plugin = new Plugin();
-        var (presenter, _) = plugin.OpenTab(plugin.CreateDevice());
+        var (presenter, window) = plugin.OpenTab(plugin.CreateDevice());
         var parameter = presenter.InputOutputPresenter.ViewModel.Settings.SelectMany(s => s.Parameters).First();
+        var configurationMenu = window.GetVisualDescendants().OfType<ComboBox>().First(c => c.Classes.Contains("WithImage") && c.IsVisible);
 
         Assert.IsType<EnableOnlineModeResult>(plugin.Send<EnableOnlineModeResult>(channel => new EnableOnlineModeCommand(channel)));
         Plugin.WaitUntil(() => presenter.ViewModel.IsOnlineModeEnabled);
         Assert.False(presenter.InputOutputPresenter.ChangeParameterValueCommand.CanExecute(parameter));
+        Assert.False(configurationMenu.IsEnabled);
 
         Assert.IsType<DisableOnlineModeResult>(plugin.Send<DisableOnlineModeResult>(channel => new DisableOnlineModeCommand(channel)));
         Plugin.WaitUntil(() => !presenter.ViewModel.IsOnlineModeEnabled);
         Assert.True(presenter.InputOutputPresenter.ChangeParameterValueCommand.CanExecute(parameter));
+        Assert.True(configurationMenu.IsEnabled);
     }
 }
