@@ -28,8 +28,8 @@ sealed class Serializer : BaseReplyAgent<ISerializerMessage>
 {
   private readonly IAgent<Exception> _errorHandler;
   /// <summary>
-  /// Parameters last written or read for each device UId. HasBeenSaved reports whether a key
-  /// exists, and a failed save removes the key.
+  /// Parameters last written or read for each device UId. HasBeenSaved compares with them, and a
+  /// failed save removes the key.
   /// </summary>
   private readonly Dictionary<Guid, FList<ParameterStoreModel>> _savedDeviceParameters;
   private readonly IEventStore _eventStore;
@@ -67,13 +67,20 @@ sealed class Serializer : BaseReplyAgent<ISerializerMessage>
     _savedDeviceParameters.Clear();
   }
 
+  /// <summary>
+  /// True only when the given parameters, as store models, are the ones last written or read for
+  /// the device, in any order.
+  /// </summary>
   private bool Handle(HasBeenSaved c)
   {
     return _savedDeviceParameters
       .GetValueOrDefault(c.DeviceUId)
       .AsOption()
-      .Match(_ => true, () => false);
+      .Match(saved => ToJson(saved).SequenceEqual(ToJson(c.Parameters.Select(Translator.From))), () => false);
   }
+
+  private IEnumerable<string> ToJson(IEnumerable<ParameterStoreModel> parameters)
+    => parameters.Select(parameter => JsonSerializer.Serialize(parameter, _options)).Order();
 
   private Task Handle(Serialize c)
     => TryCatch(async () =>

@@ -154,6 +154,21 @@ public class EditorTests
     }
 
     [AvaloniaFact]
+    public void A_reopened_tab_still_shows_its_unsaved_changes_with_a_star()
+    {
+        using var plugin = new Plugin();
+        var componentUId = plugin.CreateDevice();
+        var (presenter, window) = plugin.OpenTab(componentUId);
+        presenter.EditValue("Cycle time, ms", "25");
+        Assert.True(presenter.OnClose());
+        window.Close();
+
+        var (reopened, _) = plugin.OpenTab(componentUId, saved: false);
+
+        Assert.Equal("Device1*", reopened.Title);
+    }
+
+    [AvaloniaFact]
     public void Typing_in_a_value_box_offers_the_completions_of_its_type()
     {
         using var plugin = new Plugin();

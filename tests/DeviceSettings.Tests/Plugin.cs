@@ -146,7 +146,7 @@ internal static class PluginJobs
     }
 
     /// <summary>Opens the device's tab as the host does: the document the factory returns, drawn in a window.</summary>
-    public static (DeviceSettings.Infrastructure.Adapters.Presenters.DeviceEditorPresenter Presenter, Avalonia.Controls.Window Window) OpenTab(this Plugin plugin, Guid componentUId)
+    public static (DeviceSettings.Infrastructure.Adapters.Presenters.DeviceEditorPresenter Presenter, Avalonia.Controls.Window Window) OpenTab(this Plugin plugin, Guid componentUId, bool saved = true)
     {
         var task = plugin.DocumentFactory.CreateDocument(componentUId);
         Plugin.WaitUntil(() => task.IsCompleted);
@@ -154,7 +154,8 @@ internal static class PluginJobs
         var document = task.Result;
         var window = new Avalonia.Controls.Window { Width = 1600, Height = 900, Content = new Avalonia.Controls.ContentControl { Content = document } };
         window.Show();
-        Plugin.WaitUntil(() => document.Title.Length > 0 && !document.Title.EndsWith('*'));
+        Plugin.WaitUntil(() => document.Title.Length > 0 && (!saved || !document.Title.EndsWith('*')));
+        if (!saved) { Thread.Sleep(200); Plugin.WaitUntil(() => true); }
         return ((DeviceSettings.Infrastructure.Adapters.Presenters.DeviceEditorPresenter)document, window);
     }
 }
