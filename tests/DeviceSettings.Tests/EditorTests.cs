@@ -87,13 +87,13 @@ public class EditorTests
         var componentUId = plugin.CreateDevice();
         var (presenter, _) = plugin.OpenTab(componentUId);
 
-        presenter.EditValue("Cycle time, ms", "5000");
+        plugin.EditValue(presenter, "Cycle time, ms", "5000");
         Plugin.WaitUntil(() => Shown(presenter, "Cycle time, ms").Diagnostics.Any(d => d.Type == DiagnosticType.Error));
         Assert.True(Group(presenter, "CPU settings").HasErrors);
 
-        presenter.EditValue("Cycle time, ms", "25");
+        plugin.EditValue(presenter, "Cycle time, ms", "25");
         Plugin.WaitUntil(() => Shown(presenter, "Cycle time, ms").Diagnostics.IsEmpty);
-        presenter.EditValue("Retain memory", "TRUE");
+        plugin.EditValue(presenter, "Retain memory", "TRUE");
 
         Assert.Equal(new Dictionary<string, string?> { ["/Device_Cpu:1"] = "25", ["/Device_Cpu:4.1"] = "TRUE" }, plugin.Build(componentUId));
         Assert.False(Group(presenter, "CPU settings").HasErrors);
@@ -106,12 +106,12 @@ public class EditorTests
         var (presenter, _) = plugin.OpenTab(plugin.CreateDevice());
         var mask = (BitMaskParameterViewModel)Shown(presenter, "Options");
 
-        presenter.EditValue("Options", "3");
-        presenter.EditValue("Log errors", "TRUE");
+        plugin.EditValue(presenter, "Options", "3");
+        plugin.EditValue(presenter, "Log errors", "TRUE");
         Plugin.WaitUntil(() => mask.HasBitErrors && mask.Diagnostics.Any(d => d.Type == DiagnosticType.Error));
         Assert.Contains(Shown(presenter, "Log errors").Diagnostics, d => d.Type == DiagnosticType.Error);
 
-        presenter.EditValue("Options", "");
+        plugin.EditValue(presenter, "Options", "");
         Plugin.WaitUntil(() => !mask.HasBitErrors && mask.Diagnostics.IsEmpty);
     }
 
@@ -121,18 +121,16 @@ public class EditorTests
         using var plugin = new Plugin();
         var componentUId = plugin.CreateDevice();
         var (presenter, _) = plugin.OpenTab(componentUId);
+        var file = Path.Combine(plugin.ProjectFolder, "Device", "Device1.json");
         foreach (var (name, description) in new[] { ("Watchdog", "watch it"), ("Auto start", "on power up") })
         {
-            var parameter = Shown(presenter, name);
-            parameter.Description = description;
-            presenter.InputOutputPresenter.ChangeParameterDescriptionCommand.Execute(parameter);
+            presenter.EditDescription(name, description);
+
+            plugin.Send<SuccessfulResult>(channel => new SaveComponentCommand(channel) { ComponentUId = componentUId });
+
+            Plugin.WaitUntil(() => Plugin.ReadFile(file).Contains(description) && presenter.Title == "Device1");
         }
-        Plugin.WaitUntil(() => true);
-
-        plugin.Send<SuccessfulResult>(channel => new SaveComponentCommand(channel) { ComponentUId = componentUId });
-
-        var file = Path.Combine(plugin.ProjectFolder, "Device", "Device1.json");
-        Plugin.WaitUntil(() => Plugin.ReadFile(file).Contains("watch it") && Plugin.ReadFile(file).Contains("on power up"));
+        Assert.Contains("watch it", Plugin.ReadFile(file));
     }
 
     [AvaloniaFact]
@@ -145,7 +143,7 @@ public class EditorTests
         var source = window.GetVisualDescendants().OfType<TreeDataGrid>().Select(g => g.Source).OfType<HierarchicalTreeDataGridSource<object>>()
             .Single(s => s.Items.Contains(Shown(presenter, "Options")));
         source.Expand(new IndexPath(source.Items.ToList().IndexOf(Shown(presenter, "Options"))));
-        Plugin.WaitUntil(() => true);
+        Plugin.WaitUntil(() => ((BitMaskParameterViewModel)Shown(presenter, "Options")).IsExpanded);
         Assert.True(presenter.OnClose());
         window.Close();
 
@@ -159,7 +157,7 @@ public class EditorTests
         using var plugin = new Plugin();
         var componentUId = plugin.CreateDevice();
         var (presenter, window) = plugin.OpenTab(componentUId);
-        presenter.EditValue("Cycle time, ms", "25");
+        plugin.EditValue(presenter, "Cycle time, ms", "25");
         Assert.True(presenter.OnClose());
         window.Close();
 

@@ -19,7 +19,7 @@ public class HostCommandTests
         using var plugin = new Plugin();
         var componentUId = plugin.CreateDevice();
         var (presenter, _) = plugin.OpenTab(componentUId);
-        presenter.EditValue("Cycle time, ms", "25");
+        plugin.EditValue(presenter, "Cycle time, ms", "25");
 
         var values = plugin.Build(componentUId);
 
@@ -33,7 +33,7 @@ public class HostCommandTests
         using var plugin = new Plugin();
         var componentUId = plugin.CreateDevice();
         var (presenter, _) = plugin.OpenTab(componentUId);
-        presenter.EditValue("Cycle time, ms", "5000");
+        plugin.EditValue(presenter, "Cycle time, ms", "5000");
 
         var result = plugin.Send<BuildComponentResult>(channel => new BuildComponentCommand(channel) { ComponentUId = componentUId });
 
@@ -48,12 +48,9 @@ public class HostCommandTests
         {
             var componentUId = first.CreateDevice();
             var (presenter, _) = first.OpenTab(componentUId);
-            presenter.EditValue("Cycle time, ms", "25");
-            presenter.EditValue("Log errors", "TRUE");
-            var watchdog = presenter.InputOutputPresenter.ViewModel.Settings.SelectMany(s => s.Parameters).Single(p => p.Name == "Watchdog");
-            watchdog.Description = "checked";
-            presenter.InputOutputPresenter.ChangeParameterDescriptionCommand.Execute(watchdog);
-            Plugin.WaitUntil(() => true);
+            presenter.EditDescription("Watchdog", "checked");
+            first.EditValue(presenter, "Cycle time, ms", "25");
+            first.EditValue(presenter, "Log errors", "TRUE");
             first.Send<SuccessfulResult>(channel => new SaveComponentCommand(channel) { ComponentUId = componentUId });
             file = Path.Combine(first.ProjectFolder, "Device", "Device1.json");
             Plugin.WaitUntil(() => Plugin.ReadFile(file).Contains("checked"));
@@ -81,8 +78,8 @@ public class HostCommandTests
         using var plugin = new Plugin();
         var componentUId = plugin.CreateDevice();
         var (presenter, _) = plugin.OpenTab(componentUId);
-        presenter.EditValue("Options", "3");
-        presenter.EditValue("Log errors", "TRUE");
+        plugin.EditValue(presenter, "Options", "3");
+        plugin.EditValue(presenter, "Log errors", "TRUE");
         plugin.Events.Clear();
 
         var result = plugin.Send<SuccessfulResult>(channel => new VerifyComponentCommand(channel) { ComponentUId = componentUId });
@@ -97,7 +94,7 @@ public class HostCommandTests
         using var plugin = new Plugin();
         var componentUId = plugin.CreateDevice();
         var (presenter, _) = plugin.OpenTab(componentUId);
-        presenter.EditValue("Cycle time, ms", "25");
+        plugin.EditValue(presenter, "Cycle time, ms", "25");
 
         var result = plugin.Send<RollbackComponentChangesResult>(channel => new RollbackComponentChangesCommand(channel) { ComponentUId = componentUId });
 
@@ -125,7 +122,7 @@ public class HostCommandTests
         var first = plugin.CreateDevice();
         var second = plugin.CreateDevice("Device2");
         var (presenter, _) = plugin.OpenTab(second);
-        presenter.EditValue("Cycle time, ms", "25");
+        plugin.EditValue(presenter, "Cycle time, ms", "25");
 
         plugin.Send<SuccessfulResult>(channel => new SaveComponentCommand(channel) { ComponentUId = second });
 

@@ -104,18 +104,37 @@ internal static class PluginJobs
         return componentUId;
     }
 
-    /// <summary>Edits a parameter's value, or one bit's, as the value box does when it is left.</summary>
-    public static void EditValue(this DeviceSettings.Infrastructure.Adapters.Presenters.DeviceEditorPresenter presenter, string name, string value)
+    /// <summary>
+    /// Edits a parameter's value, or one bit's, as the value box does when it is left, and waits for
+    /// the end of the change's saga: its last step always tells the host whether the device has errors.
+    /// </summary>
+    public static void EditValue(this Plugin plugin, DeviceSettings.Infrastructure.Adapters.Presenters.DeviceEditorPresenter presenter, string name, string value)
     {
-        var parameter = presenter.InputOutputPresenter.ViewModel.Settings.SelectMany(s => s.Parameters)
-            .SelectMany(p => p is BitMaskParameterViewModel mask ? mask.BitParameters.Prepend<BaseParameterViewModel>(mask) : [p])
-            .Single(p => p.Name == name);
+        var parameter = Parameter(presenter, name);
+        var statusEvents = ErrorStatusEvents(plugin);
         parameter.Value = value;
         presenter.InputOutputPresenter.ChangeParameterValueCommand.Execute(parameter);
-        Plugin.WaitUntil(() => presenter.Title.EndsWith('*'));
-        Thread.Sleep(100);
-        Plugin.WaitUntil(() => true);
+        Plugin.WaitUntil(() => ErrorStatusEvents(plugin) > statusEvents);
     }
+
+    /// <summary>
+    /// Edits a description in a tab with no unsaved change and waits for the star that tells it is stored.
+    /// </summary>
+    public static void EditDescription(this DeviceSettings.Infrastructure.Adapters.Presenters.DeviceEditorPresenter presenter, string name, string description)
+    {
+        var parameter = Parameter(presenter, name);
+        parameter.Description = description;
+        presenter.InputOutputPresenter.ChangeParameterDescriptionCommand.Execute(parameter);
+        Plugin.WaitUntil(() => presenter.Title.EndsWith('*'));
+    }
+
+    private static BaseParameterViewModel Parameter(DeviceSettings.Infrastructure.Adapters.Presenters.DeviceEditorPresenter presenter, string name) =>
+        presenter.InputOutputPresenter.ViewModel.Settings.SelectMany(s => s.Parameters)
+            .SelectMany(p => p is BitMaskParameterViewModel mask ? mask.BitParameters.Prepend<BaseParameterViewModel>(mask) : [p])
+            .Single(p => p.Name == name);
+
+    private static int ErrorStatusEvents(Plugin plugin) =>
+        plugin.Events.Count(e => e is ComponentErrorDetectedEvent or ComponentErrorFixedEvent);
 
     /// <summary>The parameters of the device's build result, by id (bits as "mask.bit").</summary>
     public static Dictionary<string, string?> Build(this Plugin plugin, Guid componentUId)
@@ -154,8 +173,7 @@ internal static class PluginJobs
         var document = task.Result;
         var window = new Avalonia.Controls.Window { Width = 1600, Height = 900, Content = new Avalonia.Controls.ContentControl { Content = document } };
         window.Show();
-        Plugin.WaitUntil(() => document.Title.Length > 0 && (!saved || !document.Title.EndsWith('*')));
-        if (!saved) { Thread.Sleep(200); Plugin.WaitUntil(() => true); }
+        Plugin.WaitUntil(() => document.Title.Length > 0 && document.Title.EndsWith('*') != saved);
         return ((DeviceSettings.Infrastructure.Adapters.Presenters.DeviceEditorPresenter)document, window);
     }
 }
