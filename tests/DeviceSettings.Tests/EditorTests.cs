@@ -14,12 +14,6 @@ namespace DeviceSettings.Tests;
 
 public class EditorTests
 {
-    private static IEnumerable<BaseParameterViewModel> Shown(DeviceEditorPresenter presenter) =>
-        presenter.InputOutputPresenter.ViewModel.Settings.SelectMany(s => s.Parameters)
-            .SelectMany(p => p is BitMaskParameterViewModel mask ? mask.BitParameters.Prepend<BaseParameterViewModel>(mask) : [p]);
-
-    private static BaseParameterViewModel Shown(DeviceEditorPresenter presenter, string name) => Shown(presenter).Single(p => p.Name == name);
-
     private static ConfigurationGroupViewModel Group(DeviceEditorPresenter presenter, string name) =>
         presenter.ViewModel.ConfigurationGroups.Single(g => g.DisplayName == name);
 
@@ -88,11 +82,11 @@ public class EditorTests
         var (presenter, _) = plugin.OpenTab(componentUId);
 
         plugin.EditValue(presenter, "Cycle time, ms", "5000");
-        Plugin.WaitUntil(() => Shown(presenter, "Cycle time, ms").Diagnostics.Any(d => d.Type == DiagnosticType.Error));
+        Plugin.WaitUntil(() => presenter.Shown("Cycle time, ms").Diagnostics.Any(d => d.Type == DiagnosticType.Error));
         Assert.True(Group(presenter, "CPU settings").HasErrors);
 
         plugin.EditValue(presenter, "Cycle time, ms", "25");
-        Plugin.WaitUntil(() => Shown(presenter, "Cycle time, ms").Diagnostics.IsEmpty);
+        Plugin.WaitUntil(() => presenter.Shown("Cycle time, ms").Diagnostics.IsEmpty);
         plugin.EditValue(presenter, "Retain memory", "TRUE");
 
         Assert.Equal(new Dictionary<string, string?> { ["/Device_Cpu:1"] = "25", ["/Device_Cpu:4.1"] = "TRUE" }, plugin.Build(componentUId));
@@ -104,12 +98,12 @@ public class EditorTests
     {
         using var plugin = new Plugin();
         var (presenter, _) = plugin.OpenTab(plugin.CreateDevice());
-        var mask = (BitMaskParameterViewModel)Shown(presenter, "Options");
+        var mask = (BitMaskParameterViewModel)presenter.Shown("Options");
 
         plugin.EditValue(presenter, "Options", "3");
         plugin.EditValue(presenter, "Log errors", "TRUE");
         Plugin.WaitUntil(() => mask.HasBitErrors && mask.Diagnostics.Any(d => d.Type == DiagnosticType.Error));
-        Assert.Contains(Shown(presenter, "Log errors").Diagnostics, d => d.Type == DiagnosticType.Error);
+        Assert.Contains(presenter.Shown("Log errors").Diagnostics, d => d.Type == DiagnosticType.Error);
 
         plugin.EditValue(presenter, "Options", "");
         Plugin.WaitUntil(() => !mask.HasBitErrors && mask.Diagnostics.IsEmpty);
@@ -141,14 +135,14 @@ public class EditorTests
         var (presenter, window) = plugin.OpenTab(componentUId);
 
         var source = window.GetVisualDescendants().OfType<TreeDataGrid>().Select(g => g.Source).OfType<HierarchicalTreeDataGridSource<object>>()
-            .Single(s => s.Items.Contains(Shown(presenter, "Options")));
-        source.Expand(new IndexPath(source.Items.ToList().IndexOf(Shown(presenter, "Options"))));
-        Plugin.WaitUntil(() => ((BitMaskParameterViewModel)Shown(presenter, "Options")).IsExpanded);
+            .Single(s => s.Items.Contains(presenter.Shown("Options")));
+        source.Expand(new IndexPath(source.Items.ToList().IndexOf(presenter.Shown("Options"))));
+        Plugin.WaitUntil(() => ((BitMaskParameterViewModel)presenter.Shown("Options")).IsExpanded);
         Assert.True(presenter.OnClose());
         window.Close();
 
         var (reopened, _) = plugin.OpenTab(componentUId);
-        Assert.True(((BitMaskParameterViewModel)Shown(reopened, "Options")).IsExpanded);
+        Assert.True(((BitMaskParameterViewModel)reopened.Shown("Options")).IsExpanded);
     }
 
     [AvaloniaFact]
@@ -172,7 +166,7 @@ public class EditorTests
         using var plugin = new Plugin();
         var (presenter, _) = plugin.OpenTab(plugin.CreateDevice());
 
-        presenter.InputOutputPresenter.UpdateCompletionListCommand.Execute(((object)Shown(presenter, "Watchdog"), "t", 1u));
+        presenter.InputOutputPresenter.UpdateCompletionListCommand.Execute(((object)presenter.Shown("Watchdog"), "t", 1u));
         Plugin.WaitUntil(() => presenter.InputOutputPresenter.CompletionViewModel.CompletionItems?.Count > 0);
 
         Assert.Equal(["TRUE"], presenter.InputOutputPresenter.CompletionViewModel.CompletionItems.Select(i => i.Name));

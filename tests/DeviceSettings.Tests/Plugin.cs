@@ -110,7 +110,7 @@ internal static class PluginJobs
     /// </summary>
     public static void EditValue(this Plugin plugin, DeviceSettings.Infrastructure.Adapters.Presenters.DeviceEditorPresenter presenter, string name, string value)
     {
-        var parameter = Parameter(presenter, name);
+        var parameter = presenter.Shown(name);
         var statusEvents = ErrorStatusEvents(plugin);
         parameter.Value = value;
         presenter.InputOutputPresenter.ChangeParameterValueCommand.Execute(parameter);
@@ -122,13 +122,14 @@ internal static class PluginJobs
     /// </summary>
     public static void EditDescription(this DeviceSettings.Infrastructure.Adapters.Presenters.DeviceEditorPresenter presenter, string name, string description)
     {
-        var parameter = Parameter(presenter, name);
+        var parameter = presenter.Shown(name);
         parameter.Description = description;
         presenter.InputOutputPresenter.ChangeParameterDescriptionCommand.Execute(parameter);
         Plugin.WaitUntil(() => presenter.Title.EndsWith('*'));
     }
 
-    private static BaseParameterViewModel Parameter(DeviceSettings.Infrastructure.Adapters.Presenters.DeviceEditorPresenter presenter, string name) =>
+    /// <summary>A parameter or bit of the tab's settings panel, by its shown name.</summary>
+    public static BaseParameterViewModel Shown(this DeviceSettings.Infrastructure.Adapters.Presenters.DeviceEditorPresenter presenter, string name) =>
         presenter.InputOutputPresenter.ViewModel.Settings.SelectMany(s => s.Parameters)
             .SelectMany(p => p is BitMaskParameterViewModel mask ? mask.BitParameters.Prepend<BaseParameterViewModel>(mask) : [p])
             .Single(p => p.Name == name);
