@@ -32,11 +32,14 @@ public class EditorTests
         Assert.Equal(["Network"], presenter.InputOutputPresenter.ViewModel.Settings.Select(s => s.Name));
     }
 
-    [AvaloniaFact]
-    public void Changing_a_configuration_shows_its_settings_and_modes_and_switching_back_works()
+    [AvaloniaTheory]
+    [InlineData("slot")]
+    [InlineData("Slot")]
+    public void Changing_a_configuration_shows_its_settings_and_modes_and_switching_back_works(string slotType)
     {
         using var plugin = new Plugin();
-        var (presenter, _) = plugin.OpenTab(plugin.CreateDevice());
+        var catalog = Plugin.Catalog(text => text.Replace("\"Type\": \"slot\"", $"\"Type\": \"{slotType}\""));
+        var (presenter, _) = plugin.OpenTab(plugin.CreateDevice(catalog: catalog));
         var slot = Group(presenter, "I/O module slot");
         presenter.EditConfigurationCommand.Execute(slot);
         var digital = slot.Configurations.Single(c => c.ConfigurationId == "io_digital");
@@ -72,6 +75,14 @@ public class EditorTests
 
         Assert.Equal(["Lower limit, mA", "Measured current", "Wire break detection"], modes.Parameters.Select(p => p.Name));
         Assert.Empty(plugin.Errors);
+
+        // A cleared selection holds no mode: the error goes to the host's error handler, the mode stays.
+        presenter.InputOutputPresenter.ChangeInputOutputModeCommand.Execute(
+            new SelectionChangedEventArgs(SelectingItemsControl.SelectionChangedEvent, new[] { modes.CurrentMode! }, Array.Empty<object>()));
+        Plugin.WaitUntil(() => plugin.Errors.Count == 1);
+
+        Assert.IsType<InvalidOperationException>(Assert.Single(plugin.Errors));
+        Assert.Equal("mode_current", modes.CurrentMode!.Id);
     }
 
     [AvaloniaFact]

@@ -41,14 +41,16 @@ internal sealed class Plugin : IDisposable
 
     public IDocumentFactoryV2 DocumentFactory => Kernel.Get<IDocumentFactoryV2>();
 
-    public static IReadOnlyList<TargetComponent> Catalog()
+    /// <summary>The sample catalog, each description's text passed through <paramref name="edit"/> when given.</summary>
+    public static IReadOnlyList<TargetComponent> Catalog(Func<string, string>? edit = null)
     {
         var files = Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "Catalog"), "*.json");
         var root = files.Single(f => Path.GetFileName(f) == "Root.json");
+        string Read(string file) => (edit ?? (text => text))(File.ReadAllText(file));
         return [new TargetComponent
         {
-            Content = File.ReadAllText(root),
-            Children = files.Where(f => f != root).Select(f => new TargetComponent { Content = File.ReadAllText(f) }).ToList(),
+            Content = Read(root),
+            Children = files.Where(f => f != root).Select(f => new TargetComponent { Content = Read(f) }).ToList(),
         }];
     }
 
@@ -91,14 +93,14 @@ internal sealed class Plugin : IDisposable
 
 internal static class PluginJobs
 {
-    /// <summary>Creates "Device1" from the sample catalog; returns its component id.</summary>
-    public static Guid CreateDevice(this Plugin plugin, string name = "Device1")
+    /// <summary>Creates "Device1" from the sample catalog, or the given one; returns its component id.</summary>
+    public static Guid CreateDevice(this Plugin plugin, string name = "Device1", IReadOnlyList<TargetComponent>? catalog = null)
     {
         var componentUId = Guid.NewGuid();
         var result = plugin.Send<EditorModule.Messages.CommandResults.CreateComponentResult>(channel =>
             new EditorModule.Messages.Commands.CreateComponentCommand(channel)
             {
-                ComponentUId = componentUId, ComponentName = name, ComponentPath = plugin.ProjectFolder, TargetComponents = Plugin.Catalog(),
+                ComponentUId = componentUId, ComponentName = name, ComponentPath = plugin.ProjectFolder, TargetComponents = catalog ?? Plugin.Catalog(),
             });
         Assert.IsType<EditorModule.Messages.CommandResults.CreateComponentResult>(result);
         return componentUId;

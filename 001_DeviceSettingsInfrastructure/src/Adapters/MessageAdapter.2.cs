@@ -69,7 +69,7 @@ public sealed class MessageAdapter : MessageConsumer
 
     public override Urn PluginUrn { get; } = Urn.FromNss(Constants.PluginName);
 
-    private void Handle(SaveComponentCommand c) =>
+    private Task Handle(SaveComponentCommand c) =>
         _saveDeviceService.SaveDeviceBy(c.ComponentUId, c.Header.ReturnChannel);
     
     private Task Handle(OpenComponentFromFileCommand c)
@@ -125,9 +125,10 @@ public sealed class MessageAdapter : MessageConsumer
         _buildDeviceSettingsService.Build(command.ComponentUId, command.Header);
 
     /// <summary>
-    /// Online mode has no state here, so disabling it only completes.
+    /// Online mode has no state here, so disabling it only reports success.
     /// </summary>
-    private static Task Handle(DisableOnlineModeCommand c) => Task.CompletedTask;
+    private static async Task Handle(DisableOnlineModeCommand c) =>
+        await c.Header.ReturnChannel.Send(new EditorModule.Messages.CommandResults.OnlineMode.DisableOnlineModeResult());
 
     private Task Handle(RollbackComponentChangesCommand c) => _rollbackDeviceChangesService.RollbackDeviceChangesBy(c.ComponentUId);
 

@@ -188,12 +188,11 @@ public sealed class DeviceBuilder : IDeviceBuilder
     {
         foreach (var connector in component.Connectors)
         {
-            // Connector types match case-sensitively here but case-insensitively in
-            // FindConnectorByType, so "Fix" counts for configurations but not for modes.
-            if (string.Equals(connector.Type, FixConnectorType, StringComparison.Ordinal))
+            // Connector types match case-insensitively, as in FindConnectorByType.
+            if (string.Equals(connector.Type, FixConnectorType, StringComparison.OrdinalIgnoreCase))
                 yield return CreateModeGroupByFixConnector(connector, configurationGroupId, configurationId, instanceNameIndexes);
 
-            if (string.Equals(connector.Type, SlotConnectorType, StringComparison.Ordinal))
+            if (string.Equals(connector.Type, SlotConnectorType, StringComparison.OrdinalIgnoreCase))
                 yield return CreateModeGroupBySlotConnector(connector, configurationGroupId, configurationId, instanceNameIndexes);
         }
     }

@@ -266,17 +266,17 @@ public sealed class DeviceBuilder : IDeviceBuilder
             .GetOrElse(() => throw new InvalidOperationException());
 
     /// <summary>
-    /// Only connectors typed exactly "fix" or "slot" (ordinal, case-sensitive) yield a mode group;
-    /// other types are skipped.
+    /// Only connectors typed "fix" or "slot" (ignoring case, as for configurations) yield a mode
+    /// group; other types are skipped.
     /// </summary>
     private IEnumerable<AddInputOutputModeGroup> CreateModes(Component component, string configurationId, string configurationGroupId, Dictionary<string, FList<int>> instanceNameIndexes)
     {
         foreach (var mode in component.Connectors)
         {
-            if (string.Equals(mode.Type, FixConnectorType, StringComparison.Ordinal))
+            if (string.Equals(mode.Type, FixConnectorType, StringComparison.OrdinalIgnoreCase))
                 yield return CreateModeGroupByFixConnector(mode, configurationGroupId, configurationId, instanceNameIndexes);
 
-            if (string.Equals(mode.Type, SlotConnectorType, StringComparison.Ordinal))
+            if (string.Equals(mode.Type, SlotConnectorType, StringComparison.OrdinalIgnoreCase))
                 yield return CreateModeGroupBySlotConnector(mode, configurationGroupId, configurationId, instanceNameIndexes);
         }
     }

@@ -232,19 +232,20 @@ public sealed class Device : AggregateRoot<Guid>
     }
 
     /// <summary>
-    /// The location must already exist. The new id is written before it is resolved, so an unknown
-    /// mode id throws after the map has changed.
+    /// The location must already exist. The new id is resolved before it is written, so an unknown
+    /// mode id throws and leaves the map unchanged.
     /// </summary>
     private void Handle(
         Application.Domain.Commands.ChangeMode command)
     {
         if (!_currentModes.ContainsKey(command.Location))
             throw new InvalidOperationException();
+        var newMode = FindMode(command.Location,
+                command.NewModeId).Match(mode => mode,
+                () => throw new InvalidOperationException());
         _currentModes[command.Location] = command.NewModeId;
         RecordEvent(new ModeChanged(
-            FindMode(command.Location,
-                command.NewModeId).Match(mode => mode,
-                () => throw new InvalidOperationException()),
+            newMode,
             UniqueId));
     }
 

@@ -22,7 +22,7 @@ internal sealed class DataGridCollectionSingleSelectionRowBehavior : Behavior<It
         if (AssociatedObject == null) return;
         AssociatedObject.ItemsView.CollectionChanged += OnCollectionItemsChanged;
         // LayoutUpdated re-attaches on every layout pass; the -= before each += in the attach
-        // helper would stop handlers from stacking up.
+        // helper stops handlers from stacking up.
         AssociatedObject.LayoutUpdated += OnLayoutUpdated;
     }
 
@@ -58,9 +58,10 @@ internal sealed class DataGridCollectionSingleSelectionRowBehavior : Behavior<It
     {
         dataGrids.ForEach(dataGrid =>
         {
-            // Subscribed on each layout pass with no check, so a grid can collect duplicate Loaded
-            // and Unloaded handlers.
+            // Subscribed on each layout pass, so each handler is removed first to keep one.
+            dataGrid.Loaded -= OnDataGridLoaded;
             dataGrid.Loaded += OnDataGridLoaded;
+            dataGrid.Unloaded -= OnDataGridUnloaded;
             dataGrid.Unloaded += OnDataGridUnloaded;
         });
     }

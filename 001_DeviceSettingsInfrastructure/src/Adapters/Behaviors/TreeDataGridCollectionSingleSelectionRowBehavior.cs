@@ -96,7 +96,9 @@ internal sealed class TreeDataGridCollectionSingleSelectionRowBehavior :
     {
         dataGrids.ForEach(dataGrid =>
         {
+            dataGrid.Loaded -= OnDataGridLoaded;
             dataGrid.Loaded += OnDataGridLoaded;
+            dataGrid.Unloaded -= OnDataGridUnloaded;
             dataGrid.Unloaded += OnDataGridUnloaded;
         });
     }

@@ -200,11 +200,12 @@ internal sealed class InputOutputConfigurationPresenter : ObservableObject, IAge
     /// Exactly one ModeViewModel must be among the newly selected items, and exactly one setting
     /// must list it in Modes; otherwise InvalidOperationException is thrown. Example: picking mode
     /// m in a setting with parameters p1 and p2 builds a context with [p1, p2], the setting's name,
-    /// configuration id and group id, and m.Id. A setting without ConfigurationId also throws.
+    /// configuration id and group id, and m.Id. A setting without ConfigurationId also throws. The
+    /// exception is raised inside TryCatch, so it reaches _errorHandler like any other failure.
     /// </summary>
     private Task OnChangeInputOutputMode(SelectionChangedEventArgs args)
     {
-        return args
+        return TryCatch(() => args
             .AsOption()
             .ThrowIfNone<InvalidOperationException>()
             .Map(eventArgs => eventArgs.AddedItems.OfType<ModeViewModel>().SingleOrDefault() ?? throw new InvalidOperationException())
@@ -222,7 +223,8 @@ internal sealed class InputOutputConfigurationPresenter : ObservableObject, IAge
                 await _changeModeOrchestratorFactory
                     .Create(context)
                     .Start())
-            .Ignore();
+            .Ignore())
+            .MatchError(ex => _errorHandler.Send(ex));
     }
 
     /// <summary>

@@ -89,7 +89,7 @@ namespace DeviceSettings.Application.ApplicationLayer.BuildDeviceSaga
             _deviceRepository
                 .Ask<Device>(new LoadDeviceByComponentUId(_context.ComponentUId))
                 .AsOption()
-                .ToResult(() => throw new InvalidOperationException())
+                .ToResult(() => new InvalidOperationException())
                 .Tap(device => _device = device)
                 .Tap(device => _parameterRepository
                     .Send(new LoadParametersBySpecification(
@@ -125,7 +125,8 @@ namespace DeviceSettings.Application.ApplicationLayer.BuildDeviceSaga
                                         bitMask.GetBitErrorsBy(bitUId), tuple.Item2))),
                             () => GetParameterErrors(parameter.UniqueId, parameter.Value, parameter.Errors, trigger)))
                 .Tap(PullDiagnosticsFunc =>
-                    Some(Trigger.CreateByCount(_currentDeviceParameters.Count(), ContinueSaga, SagaFailure))
+                    Some(Trigger.CreateByCount(_currentDeviceParameters.Count(), ContinueSaga,
+                            () => (_failedReason = new InvalidOperationException()).MatchAll(SagaFailure)))
                         .Tap(mainTrigger =>
                             _currentDeviceParameters.ForEach(
                                 parameter => PullDiagnosticsFunc(parameter, mainTrigger))))
@@ -198,8 +199,7 @@ namespace DeviceSettings.Application.ApplicationLayer.BuildDeviceSaga
             }).AsTask();
 
         /// <summary>
-        /// _failedReason is set on every path in this class that calls SagaFailure, except for the
-        /// error signal from a trigger.
+        /// _failedReason is set on every path in this class that calls SagaFailure.
         /// </summary>
         protected override Task OnSagaFailed() =>
             _context.ReturnChannel.Send(new SystemErrorResult(_failedReason.Unwrap())).AsTask();

@@ -260,8 +260,8 @@ internal sealed class ChangeParameterPropertyOrchestrator : Orchestrator
                                 null,
                                 _ => ContinueSaga(),
                                 SagaFailure)),
-                            ContinueSaga)))
-                            .IfNone(ContinueSaga)));
+                            ContinueSaga))))
+                            .IfNone(ContinueSaga));
     }
 
     /// <summary>

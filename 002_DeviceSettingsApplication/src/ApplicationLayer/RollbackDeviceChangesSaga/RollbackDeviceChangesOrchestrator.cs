@@ -212,7 +212,7 @@ namespace DeviceSettings.Application.ApplicationLayer.RollbackDeviceChangesSaga
 										              .Tap(lastSavedSnapshot => RollbackBitsOfMask((BitMaskParameter)baseParameter, (BitMaskParameterSnapshot)lastSavedSnapshot))
 										              .MatchAll(() => _deviceParameters = _deviceParameters.AddLast(baseParameter))),
 							     onSuccess: _ => ContinueSaga(),
-							     onFailure: CompensateSaga))));
+							     onFailure: () => (_failedReason = new InvalidOperationException()).Tap(_ => CompensateSaga())))));
 		}
 
 		/// <summary>

@@ -271,11 +271,12 @@ public sealed class Device : AggregateRoot<Guid>
             throw new InvalidOperationException();
         }
 
-        _currentModes[command.Location] = command.NewModeId;
-
         // This lookup must find a mode with the new id at the location; otherwise
-        // InvalidOperationException is thrown and no ModeChanged is recorded.
+        // InvalidOperationException is thrown before the current mode changes and no ModeChanged
+        // is recorded.
         var mode = FindMode(command.Location, command.NewModeId).Match(mode => mode, () => throw new InvalidOperationException());
+
+        _currentModes[command.Location] = command.NewModeId;
         RecordEvent(new ModeChanged(
             newMode: mode,
             deviceUId: UniqueId));
