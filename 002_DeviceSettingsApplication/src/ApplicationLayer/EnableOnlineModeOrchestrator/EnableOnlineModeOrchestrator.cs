@@ -68,7 +68,7 @@ internal sealed class EnableOnlineModeOrchestrator : Orchestrator
         // list, and the presenter message is sent only after a successful load.
         return _deviceRepository.Ask<FList<Guid>>(new LoadDeviceComponentUIds())
                         .AsOption()
-                        .ToResult(() => throw new InvalidOperationException())
+                        .ToResult(() => new InvalidOperationException())
                         .Tap(deviceUIds => _deviceComponentUIds = deviceUIds)
                         .Tap(_ => _presenterManager.Send(new Messages.DevicePresenter.EnableOnlineMode()))
                         .Tap(_ => ContinueSaga())
