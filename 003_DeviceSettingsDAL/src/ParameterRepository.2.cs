@@ -49,10 +49,10 @@ internal sealed class ParameterRepository : RepositoryAgent<Parameter, Guid>
 
     private async Task Handle(ResetRepository c)
     {
-        foreach (var deviceUId in _parameters.Keys)
+        foreach (var parameterUId in _parameters.Keys)
         {
-            _parameters.Remove(deviceUId);
-            await _eventStore.Send(new RemoveEventStream(StreamNameFrom(deviceUId)));
+            _parameters.Remove(parameterUId);
+            await _eventStore.Send(new RemoveEventStream(StreamNameFrom(parameterUId)));
         }
 
         await c.OnReset

@@ -70,10 +70,10 @@ internal sealed class ParameterRepository
 
     private async Task Handle(ResetRepository c)
     {
-        foreach (var parameter in _parameters.Keys)
+        foreach (var parameterUId in _parameters.Keys)
         {
-            _parameters.Remove(parameter);
-            await _eventStore.Send(new RemoveEventStream(StreamNameFrom(parameter)));
+            _parameters.Remove(parameterUId);
+            await _eventStore.Send(new RemoveEventStream(StreamNameFrom(parameterUId)));
         }
 
         // OnReset is optional; when it is present it runs after every stream has been removed.

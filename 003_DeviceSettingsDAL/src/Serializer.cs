@@ -127,19 +127,17 @@ sealed class Serializer : BaseReplyAgent<ISerializerMessage>
     => TryCatch(() => _fileSystemService.Execute(async (Stream stream) =>
       {
         stream.Seek(0, SeekOrigin.Begin);
-        var parameters =
-          (await JsonSerializer.DeserializeAsync<ParameterStoreModel[]>(stream, _options))
+        return (await JsonSerializer.DeserializeAsync<ParameterStoreModel[]>(stream, _options))
           .AsOption()
           .Match(
-            p =>
+            storeModels =>
             {
               // The raw store models are recorded before translation, so a device loaded from a
               // file also counts as saved.
-              _savedDeviceParameters[c.DeviceUId] = p.ToFList();
-              return p.Select(param => Translator.From(param, c.DeviceUId)).ToFList();
+              _savedDeviceParameters[c.DeviceUId] = storeModels.ToFList();
+              return storeModels.Select(storeModel => Translator.From(storeModel, c.DeviceUId)).ToFList();
             },
             () => throw new InvalidOperationException());
-        return parameters;
       },
       c.FileName,
       new FileStreamOptions() { Mode = FileMode.Open, Access = FileAccess.Read, Options = FileOptions.Asynchronous }));

@@ -34,7 +34,7 @@ class Translator
     _ => throw new NotSupportedException()
   };
 
-  internal static DAL.StoreModels.ParameterStoreModel From(BaseParameterSnapshot snapshot) => snapshot switch
+  internal static ParameterStoreModel From(BaseParameterSnapshot snapshot) => snapshot switch
   {
     ParameterSnapshot parameterSnapshot => new ParameterStoreModel(
       ParameterLocationStoreModel.From(parameterSnapshot.Location),
@@ -56,8 +56,8 @@ class Translator
 
   private static ParameterLocation From(ParameterLocationStoreModel locationStoreModel, Guid deviceUId)
   {
-    // The location kind depends on which ids are present. A ConfigurationId of "c" with a null
-    // ModeId gives a configuration location. Setting both gives a mode location, and setting
+    // The location kind depends on which ids are present. A ConfigurationId with a null ModeId
+    // gives a configuration location. Setting both gives a mode location, and setting
     // neither gives a group location. A mode without a configuration throws.
     return (locationStoreModel.ConfigurationId, locationStoreModel.ModeId) switch
     {
