@@ -211,21 +211,21 @@ public sealed class Device : AggregateRoot<Guid>
         {
             _currentConfigurations[command.ConfigurationGroupId] = newConfiguration.Id;
 
-            // AddedModes is every known mode of the new configuration, whether current or not.
-            var modes = GetConfigurationModes(command.NewConfigurationId, command.ConfigurationGroupId);
+            // configurationModes is every known mode of the new configuration, whether current or not.
+            var configurationModes = GetConfigurationModes(command.NewConfigurationId, command.ConfigurationGroupId);
             // Keeps those modes of the new configuration that are the current selection at their
-            // own location; e.g. with m1 and m2 at (G, C2, X) and m2 current there, AddedModes is
-            // [m1, m2] and RemovedModes is [m2]. The current-mode map is not changed.
-            var removedModes = _currentModes
-                .SelectMany(current => modes.Where(mode
+            // own location; e.g. with m1 and m2 at (G, C2, X) and m2 current there, configurationModes
+            // is [m1, m2] and currentConfigurationModes is [m2]. The current-mode map is not changed.
+            var currentConfigurationModes = _currentModes
+                .SelectMany(current => configurationModes.Where(mode
                     => mode.Location == current.Key && string.Equals(mode.Id, current.Value, StringComparison.Ordinal)))
                 .ToFList();
 
             // No comparison with the previous configuration is made, so the event is recorded even
             // when it stays the same.
             RecordEvent(new ConfigurationChanged(
-                configurationModes: modes,
-                currentConfigurationModes: removedModes,
+                configurationModes: configurationModes,
+                currentConfigurationModes: currentConfigurationModes,
                 newConfiguration: newConfiguration,
                 deviceUId: UniqueId));
         }, () => throw new InvalidOperationException());

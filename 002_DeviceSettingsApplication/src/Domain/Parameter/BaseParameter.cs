@@ -105,7 +105,6 @@ internal class BaseParameterSnapshot
         Description = description;
         Errors = errors;
         DisplayName = displayName;
-        Value = value;
         ChannelInformation = channelInformation;
     }
 }

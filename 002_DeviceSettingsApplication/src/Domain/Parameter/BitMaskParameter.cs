@@ -64,12 +64,10 @@ internal sealed class BitMaskParameter : BaseParameter
 
     internal BitMaskParameter(BitMaskParameterSnapshot snapshot) : base(snapshot)
     {
-        // Bits are rebuilt from their snapshots, and Value and Errors are set after the base
-        // constructor, so saved errors, including conflict errors, come back as they were without
+        // Bits are rebuilt from their snapshots, and the base constructor restores Value and
+        // Errors, so saved errors, including conflict errors, come back as they were without
         // Verify being rerun.
         _bitParameters = snapshot.BitParameters.Select(bit => new BitParameter(bit));
-        Value = snapshot.Value;
-        Errors = snapshot.Errors;
         IsExpanded = snapshot.IsExpanded;
 
         RegisterHandlers();

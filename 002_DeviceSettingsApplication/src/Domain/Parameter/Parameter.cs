@@ -42,13 +42,11 @@ internal sealed class Parameter : BaseParameter
     }
 
     /// <summary>
-    /// Value and Errors come straight from the snapshot, so errors are restored as saved rather
-    /// than recomputed.
+    /// The base constructor takes Value and Errors straight from the snapshot, so errors are
+    /// restored as saved rather than recomputed.
     /// </summary>
     internal Parameter(ParameterSnapshot snapshot) : base(snapshot)
     {
-        Value = snapshot.Value;
-        Errors = snapshot.Errors;
         RegisterHandlers();
     }
 

@@ -25,10 +25,10 @@ internal sealed class ParameterLocationSpecification(
     {
         // This is Some only when all three lists are empty, e.g. a device with no groups,
         // configurations or modes accepts its parameters by device id alone.
-        var isStrictParameter = Some(Unit.Default).Where(_
+        var matchesByDeviceOnly = Some(Unit.Default).Where(_
             => _configurationGroups.IsEmpty && _modes.IsEmpty && _configurations.IsEmpty);
 
-        return isStrictParameter.Match(
+        return matchesByDeviceOnly.Match(
             _ => IsCurrentDeviceParameter(location),
             () => IsAnySettingsSatisfied(location) && IsCurrentDeviceParameter(location));
     }
