@@ -135,16 +135,16 @@ internal static class Translator
                                        Description = parameter.Description,
                                        DefaultValue = parameter.Value.DefaultValue,
                                    },
-            BitMaskParameter bitMasterParameter => new BitMaskParameterData
+            BitMaskParameter bitMaskParameter => new BitMaskParameterData
                                                    {
-                                                       ParameterUId = bitMasterParameter.UniqueId,
-                                                       Name = bitMasterParameter.DisplayName,
-                                                       Channel = From(bitMasterParameter.ChannelInformation),
-                                                       Value = bitMasterParameter.Value.Value,
-                                                       Description = bitMasterParameter.Description,
-                                                       DefaultValue = bitMasterParameter.Value.DefaultValue,
-                                                       BitParameters = bitMasterParameter.CreateSnapshot().BitParameters.Select(From),
-                                                       IsExpanded = bitMasterParameter.IsExpanded,
+                                                       ParameterUId = bitMaskParameter.UniqueId,
+                                                       Name = bitMaskParameter.DisplayName,
+                                                       Channel = From(bitMaskParameter.ChannelInformation),
+                                                       Value = bitMaskParameter.Value.Value,
+                                                       Description = bitMaskParameter.Description,
+                                                       DefaultValue = bitMaskParameter.Value.DefaultValue,
+                                                       BitParameters = bitMaskParameter.CreateSnapshot().BitParameters.Select(From),
+                                                       IsExpanded = bitMaskParameter.IsExpanded,
                                                    },
             _ => throw new NotSupportedException()
         };
@@ -172,7 +172,7 @@ internal static class Translator
     {
         // Keeps only modes whose Location equals (==) the current mode's location; AddLast keeps
         // them in input order.
-        var modes = configurationModes.Aggregate(FList<ModeData>.Empty, (list, forChange) => forChange.Location == currentMode.Location ? list.AddLast(From(forChange)) : list);
+        var modes = configurationModes.Aggregate(FList<ModeData>.Empty, (list, mode) => mode.Location == currentMode.Location ? list.AddLast(From(mode)) : list);
         // A parameter is shown only when group id, configuration id, catalog display name and mode
         // id all match by ordinal comparison. Parameters of the same configuration but another
         // mode or catalog are left out.
@@ -256,13 +256,13 @@ internal static class Translator
         var currentCatalogConfiguration = device.GetCurrentConfigurationBy(configurationGroup.Id);
         // When the current configuration's id equals the group id, the node gets no child;
         // otherwise the chosen configuration becomes its single child.
-        ImmutableArray<EditorMessages.BuildedNestedComponent> chidrenComponents = string.Equals(currentCatalogConfiguration.Id, configurationGroup.Id, StringComparison.Ordinal)
+        ImmutableArray<EditorMessages.BuildedNestedComponent> childrenComponents = string.Equals(currentCatalogConfiguration.Id, configurationGroup.Id, StringComparison.Ordinal)
                                     ? []
                                     : [To(device, configurationGroup.Id, currentCatalogConfiguration, parametersByConfigurationGroup)];
 
         return new EditorMessages.NamedBuildedNestedComponent
                {
-                   Children = chidrenComponents,
+                   Children = childrenComponents,
                    Name = configurationGroup.Name,
                    Parameters = configurationGroupChildrenParameters,
                    TargetComponentId = configurationGroup.Id
@@ -285,13 +285,13 @@ internal static class Translator
                                                                         .ToImmutableArray();
         // Each current mode gets its own node, built from the configuration's full parameter set
         // so the mode step can pick its own entries.
-        ImmutableArray<EditorMessages.BuildedNestedComponent> chidrenComponents = [..device.GetCurrentModesBy(configurationGroupId, configuration.Id).Select(mode => To(mode, allConfigurationParameters))];
+        ImmutableArray<EditorMessages.BuildedNestedComponent> childrenComponents = [..device.GetCurrentModesBy(configurationGroupId, configuration.Id).Select(mode => To(mode, allConfigurationParameters))];
 
         return new EditorMessages.NamedBuildedNestedComponent
                {
                    TargetComponentId = configuration.Id,
                    Parameters = configurationChildrenParameters,
-                   Children = chidrenComponents,
+                   Children = childrenComponents,
                    Name = configuration.Name
                };
     }
@@ -304,7 +304,7 @@ internal static class Translator
     {
         // Both mode id and catalog display name must match, so two modes with the same id under
         // different catalogs keep their values apart.
-        var seletectedDeviceParameters = parameters
+        var modeParameters = parameters
                                         .Aggregate(
                                             FList<EditorMessages.Parameters.BaseParameter>.Empty,
                                             (list, p) => string.Equals(p.Location.ModeId, mode.Id, StringComparison.Ordinal)
@@ -312,13 +312,13 @@ internal static class Translator
                                                              ? list.AddRangeFirst(To(p).ToFList()) : list);
 
         // Mode nodes never have children.
-        var channelChildrenComponents = ImmutableArray<EditorMessages.BuildedNestedComponent>.Empty;
+        var modeChildrenComponents = ImmutableArray<EditorMessages.BuildedNestedComponent>.Empty;
 
         return new EditorMessages.NamedBuildedNestedComponent
                {
                    TargetComponentId = mode.Id,
-                   Parameters = seletectedDeviceParameters.ToImmutableArray(),
-                   Children = channelChildrenComponents,
+                   Parameters = modeParameters.ToImmutableArray(),
+                   Children = modeChildrenComponents,
                    Name = mode.Name
                };
     }
@@ -374,11 +374,11 @@ internal static class Translator
                 {
                     // A saved entry must match both the parsed channel id and the whole location;
                     // SingleOrDefault throws if two saved entries match the same channel.
-                    var foundedDeserializedData = deserialized.SingleOrDefault(parameter => parameter.ChannelId == GetChannelId(channel) && parameter.Location == location);
+                    var foundDeserializedData = deserialized.SingleOrDefault(parameter => parameter.ChannelId == GetChannelId(channel) && parameter.Location == location);
 
                     // Without saved data the catalog-default path runs; with it, the path that
                     // restores saved values and descriptions runs.
-                    return result.AddFirst(foundedDeserializedData is null ? From(channel, location, catalog) : From(channel, catalog, foundedDeserializedData));
+                    return result.AddFirst(foundDeserializedData is null ? From(channel, location, catalog) : From(channel, catalog, foundDeserializedData));
                 });
 
     /// <summary>
@@ -428,7 +428,7 @@ internal static class Translator
                                        : [],
             BitMaskParameter bitMaskParameter => bitMaskParameter.CreateSnapshot().BitParameters.Aggregate(
                                                      FList<EditorMessages.Parameters.BaseParameter>.Empty,
-                                                     (acc, current) => current.Value.IsValueEqualDefault() ? acc : acc.AddLast((EditorMessages.Parameters.BaseParameter)CreateBuildedBitParameter(current.BitNumber, current.Value.Value, bitMaskParameter.ChannelInformation.Id)))
+                                                     (acc, current) => current.Value.IsValueEqualDefault() ? acc : acc.AddLast(CreateBuildedBitParameter(current.BitNumber, current.Value.Value, bitMaskParameter.ChannelInformation.Id)))
                                                 .Concat(
                                                      bitMaskParameter.Value.IsValueEqualDefault() == false && bitMaskParameter.ChannelInformation.Id is var channelId
                                                          ? [CreateBuildedParameter(channelId, bitMaskParameter.Value.Value, bitMaskParameter.Value.DefaultValue)]
@@ -486,7 +486,7 @@ internal static class Translator
         return component;
     }
 
-    //узнает информацию о кологе
+    //узнает информацию о каталоге
     private static InputOutputConfiguration FindCatalogByDisplayName(string catalogDisplayName, string componentId, FrozenDictionary<string, TargetParser.Component> components) =>
         FindComponentById(componentId, components).InputOutputConfigs.SingleOrDefault(catalog => string.Equals(ToDisplayName(catalog), catalogDisplayName, StringComparison.Ordinal)) ?? throw new InvalidOperationException();
 

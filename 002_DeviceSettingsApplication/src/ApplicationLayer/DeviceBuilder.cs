@@ -231,7 +231,7 @@ public sealed class DeviceBuilder : IDeviceBuilder
         => Translator.ToDisplayName(modeComponent)
             .AsOption()
             .ThrowIfNone<InvalidOperationException>()
-            .Map(displayName => ((string displayName, string instanceName))(displayName, GenerateUniqueName(modeComponent.Name, instanceNameIndexes)))
+            .Map(displayName => (displayName, GenerateUniqueName(modeComponent.Name, instanceNameIndexes)))
             .Map(tuple => tuple.Apply((displayName, instanceName) => new InputOutputMode(modeComponent.Id, instanceName, displayName, modeLocation)))
             .GetOrElse(() => throw new InvalidOperationException());
 
@@ -271,13 +271,13 @@ public sealed class DeviceBuilder : IDeviceBuilder
     /// </summary>
     private IEnumerable<AddInputOutputModeGroup> CreateModes(Component component, string configurationId, string configurationGroupId, Dictionary<string, FList<int>> instanceNameIndexes)
     {
-        foreach (var mode in component.Connectors)
+        foreach (var connector in component.Connectors)
         {
-            if (string.Equals(mode.Type, FixConnectorType, StringComparison.OrdinalIgnoreCase))
-                yield return CreateModeGroupByFixConnector(mode, configurationGroupId, configurationId, instanceNameIndexes);
+            if (string.Equals(connector.Type, FixConnectorType, StringComparison.OrdinalIgnoreCase))
+                yield return CreateModeGroupByFixConnector(connector, configurationGroupId, configurationId, instanceNameIndexes);
 
-            if (string.Equals(mode.Type, SlotConnectorType, StringComparison.OrdinalIgnoreCase))
-                yield return CreateModeGroupBySlotConnector(mode, configurationGroupId, configurationId, instanceNameIndexes);
+            if (string.Equals(connector.Type, SlotConnectorType, StringComparison.OrdinalIgnoreCase))
+                yield return CreateModeGroupBySlotConnector(connector, configurationGroupId, configurationId, instanceNameIndexes);
         }
     }
 }

@@ -115,21 +115,21 @@ namespace DeviceSettings.Application.ApplicationLayer.BuildDeviceSaga
                         .Match(
                             bitMask => bitMask.GetBitUIds()
                                 .Some()
-                                .Map(bitUIds => (bitUIds, trigger: Trigger
+                                .Map(bitUIds => (bitUIds, bitTrigger: Trigger
                                     .CreateByCount(bitUIds.Count(),
                                         () => GetParameterErrors(bitMask.UniqueId, bitMask.Value,
                                             bitMask.Errors, trigger),
                                         trigger.SignalError)))
-                                .Tap(tuple => tuple.Item1.ForEach(bitUId =>
+                                .Tap(tuple => tuple.bitUIds.ForEach(bitUId =>
                                     GetParameterErrors(bitUId, bitMask.GetBitValueBy(bitUId),
-                                        bitMask.GetBitErrorsBy(bitUId), tuple.Item2))),
+                                        bitMask.GetBitErrorsBy(bitUId), tuple.bitTrigger))),
                             () => GetParameterErrors(parameter.UniqueId, parameter.Value, parameter.Errors, trigger)))
-                .Tap(PullDiagnosticsFunc =>
+                .Tap(getParameterErrors =>
                     Some(Trigger.CreateByCount(_currentDeviceParameters.Count(), ContinueSaga,
                             () => (_failedReason = new InvalidOperationException()).MatchAll(SagaFailure)))
                         .Tap(mainTrigger =>
                             _currentDeviceParameters.ForEach(
-                                parameter => PullDiagnosticsFunc(parameter, mainTrigger))))
+                                parameter => getParameterErrors(parameter, mainTrigger))))
                 .Ignore();
 
         /// <summary>
@@ -212,9 +212,9 @@ namespace DeviceSettings.Application.ApplicationLayer.BuildDeviceSaga
         private Task GetParameterErrors(Guid parameterUId, ParameterValue value, FList<ParameterError> currentErrors, Trigger trigger) =>
             (_userErrors = _userErrors.AddRange(
                     currentErrors.Aggregate(ImmutableArray<UserProjectError>.Empty,
-                        (acc, current) => current is not MultipleEntryBitMaskError mask
+                        (acc, current) => current is not MultipleEntryBitMaskError multipleEntryError
                             ? acc
-                            : acc.Add(new UserProjectError(mask.Message, string.Empty,
+                            : acc.Add(new UserProjectError(multipleEntryError.Message, string.Empty,
                                 new ErrorCode(ErrorCategory.Project, 1))))))
                 .AsTask()
                 .Then(() => PullParameterErrors(parameterUId, value, trigger));

@@ -286,17 +286,17 @@ internal sealed class ChangeConfigurationOrchestrator : Orchestrator {
     /// </summary>
     private Task NotifyDeviceErrorStateChanged()
         => _parameterRepository.Ask<bool>(new HasParametersErrorsBySpecification(_currentParametersSpecification.Unwrap())).AsOption()
-            .Map(hasErrors => (hasErrors, level: _hasErrorsBeforeChange))
+            .Map(hasErrors => (hasErrors, hadErrorsBefore: _hasErrorsBeforeChange))
             .Tap(tuple => {
                 // The errors existed before and none remain, so the fix is reported.
-                if (!tuple.hasErrors && tuple.level)
+                if (!tuple.hasErrors && tuple.hadErrorsBefore)
                 {
                     return _eventHandler.Send(new ComponentErrorFixedEvent { ComponentUId = _context.DeviceComponentUId, SenderPluginUrn = Urn.FromNss(Constants.PluginName) });
                 }
 
                 // No errors existed before and some exist now; when the state is unchanged, no
                 // event is sent.
-                if (tuple.hasErrors && !tuple.level)
+                if (tuple.hasErrors && !tuple.hadErrorsBefore)
                 {
                     return _eventHandler.Send(new ComponentErrorDetectedEvent { ComponentUId = _context.DeviceComponentUId, SenderPluginUrn = Urn.FromNss(Constants.PluginName) });
                 }
@@ -326,8 +326,8 @@ internal sealed class ChangeConfigurationOrchestrator : Orchestrator {
     private Task PullBitMaskDiagnostics(BitMaskParameter bitMask, Trigger trigger)
         => bitMask.GetBitUIds()
             .AsOption()
-            .Map(bitUIds => (bitUIds, trigger: Trigger.CreateByCount(bitUIds.Count(), () => PullParameterDiagnostics(bitMask.UniqueId, bitMask.ChannelInformation, bitMask.Value, trigger), trigger.SignalError)))
-            .Tap(tuple => Task.WhenAll(tuple.bitUIds.Select(bitUId => PullParameterDiagnostics(bitUId, bitMask.GetBitChannelInfoBy(bitUId), bitMask.GetBitValueBy(bitUId), tuple.trigger))))
+            .Map(bitUIds => (bitUIds, bitTrigger: Trigger.CreateByCount(bitUIds.Count(), () => PullParameterDiagnostics(bitMask.UniqueId, bitMask.ChannelInformation, bitMask.Value, trigger), trigger.SignalError)))
+            .Tap(tuple => Task.WhenAll(tuple.bitUIds.Select(bitUId => PullParameterDiagnostics(bitUId, bitMask.GetBitChannelInfoBy(bitUId), bitMask.GetBitValueBy(bitUId), tuple.bitTrigger))))
             .Ignore();
 
     /// <summary>

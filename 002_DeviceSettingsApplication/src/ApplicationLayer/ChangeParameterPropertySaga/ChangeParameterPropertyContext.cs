@@ -1,5 +1,5 @@
 /*
- * Carries the inputs of a parameter property change: the target device identifier, the device
+ * Carries the inputs of a parameter property change: the device component identifier, the device
  * editor presenter agent and the new property value as a string, all fixed at construction.
  */
 using AgentModel.Contract;
@@ -9,18 +9,18 @@ namespace DeviceSettings.Application.ApplicationLayer.ChangeParameterPropertySag
 
 public readonly struct ChangeParameterPropertyContext
 {
-    public Guid DeviceUId { get; }
+    public Guid DeviceComponentUId { get; }
 
     public IAgent<IDeviceEditorPresenterMessage> DevicePresenter { get; }
 
     public string NewPropertyValue { get; }
 
     public ChangeParameterPropertyContext(
-        Guid deviceUId,
+        Guid deviceComponentUId,
         IAgent<IDeviceEditorPresenterMessage> devicePresenter,
         string newPropertyValue)
     {
-        DeviceUId = deviceUId;
+        DeviceComponentUId = deviceComponentUId;
         DevicePresenter = devicePresenter;
         NewPropertyValue = newPropertyValue;
     }

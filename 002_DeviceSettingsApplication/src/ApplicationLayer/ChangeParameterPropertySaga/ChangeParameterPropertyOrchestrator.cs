@@ -301,7 +301,7 @@ internal sealed class ChangeParameterPropertyOrchestrator : Orchestrator
     private Task NotifyDeviceErrorStatusChanged()
     {
         return _deviceRepository
-            .Ask<Device>(new LoadDeviceByComponentUId(_context.DeviceUId))
+            .Ask<Device>(new LoadDeviceByComponentUId(_context.DeviceComponentUId))
             .AsOption()
             .ToResult(() => new InvalidOperationException())
             .Bind(device => _parameterRepository
@@ -315,10 +315,10 @@ internal sealed class ChangeParameterPropertyOrchestrator : Orchestrator
                     .ToResult(() => new InvalidOperationException()))
                     .Map(HasParametersErrors)
                     .Map(hasParameterErrors => hasParameterErrors
-                        ? new ComponentErrorDetectedEvent { ComponentUId = _context.DeviceUId }
-                            .With(_ => _.SenderPluginUrn = Urn.FromNss(Constants.PluginName))
-                        : (Event)new ComponentErrorFixedEvent { ComponentUId = _context.DeviceUId }
-                            .With(_ => _.SenderPluginUrn = Urn.FromNss(Constants.PluginName)))
+                        ? new ComponentErrorDetectedEvent { ComponentUId = _context.DeviceComponentUId }
+                            .With(@event => @event.SenderPluginUrn = Urn.FromNss(Constants.PluginName))
+                        : (Event)new ComponentErrorFixedEvent { ComponentUId = _context.DeviceComponentUId }
+                            .With(@event => @event.SenderPluginUrn = Urn.FromNss(Constants.PluginName)))
                     .Tap(@event => _eventHandler.Send(@event))
                     .Match(_ => ContinueSaga(),
                     ex => SagaFailure());

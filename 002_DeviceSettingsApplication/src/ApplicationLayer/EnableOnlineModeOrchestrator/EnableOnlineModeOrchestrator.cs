@@ -22,7 +22,6 @@ using System.Threading.Channels;
 
 namespace DeviceSettings.Application.ApplicationLayer.EnableOnlineModeOrchestrator;
 
-using AgentModel = global::AgentModel;
 
 public readonly struct EnableOnlineModeContext
 {

@@ -8,7 +8,6 @@ using DeviceSettings.Application.Domain.Device;
 
 namespace DeviceSettings.Application.ApplicationLayer.EnableOnlineModeOrchestrator;
 
-using AgentModel = global::AgentModel;
 
 internal sealed class EnableOnlineModeOrchestratorFactory : IEnableOnlineModeOrchestratorFactory
 {

@@ -1,5 +1,5 @@
 /*
- * Carries the device identifier and its presenter agent into editor initialization as one
+ * Carries the device component identifier and its presenter agent into editor initialization as one
  * immutable value.
  */
 using AgentModel.Contract;
@@ -10,16 +10,16 @@ namespace DeviceSettings.Application.ApplicationLayer.InitializeEditorSaga;
 public readonly struct InitializeEditorContext
 {
 	/// Идентификатор устройства.
-	public Guid DeviceUId { get; }
+	public Guid DeviceComponentUId { get; }
 
 	/// Агент представления устройства.
 	public IAgent<IDeviceEditorPresenterMessage> DevicePresenter { get; }
 
 	/// Конструктор.
-	public InitializeEditorContext(Guid deviceUId, IAgent<IDeviceEditorPresenterMessage> devicePresenter)
+	public InitializeEditorContext(Guid deviceComponentUId, IAgent<IDeviceEditorPresenterMessage> devicePresenter)
 	{
 		// Both values are stored unchecked, so a null presenter is kept as given.
-		this.DeviceUId = deviceUId;
+		this.DeviceComponentUId = deviceComponentUId;
 		this.DevicePresenter = devicePresenter;
 	}
 }

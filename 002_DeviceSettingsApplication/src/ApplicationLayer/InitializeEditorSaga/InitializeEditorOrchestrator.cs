@@ -30,8 +30,7 @@ using static FunctionalProgramming.Prelude;
 using static FunctionalProgramming.OptionExtensions;
 using static FunctionalProgramming.FListExtensions;
 using static System.Linq.ImmutableArrayExtensions;
-using BoundaryObjDiag = DeviceSettings.Application.BoundaryObjects.DiagnosticData;
-using BoundaryObjDiagType = DeviceSettings.Application.BoundaryObjects.DiagnosticType;
+using DeviceSettings.Application.BoundaryObjects;
 
 namespace DeviceSettings.Application.ApplicationLayer.InitializeEditorSaga;
 
@@ -46,7 +45,7 @@ internal sealed class InitializeEditorOrchestrator : Orchestrator
   /// Holds entries only for UIds whose value differed from its default and whose pull reported back
   /// successfully, so a missing key means "nothing to report" to every later step.
   /// </summary>
-  private readonly Dictionary<Guid, ImmutableArray<BoundaryObjDiag>> _lspDiagnostics = [];
+  private readonly Dictionary<Guid, ImmutableArray<DiagnosticData>> _lspDiagnostics = [];
   private FList<BaseParameter> _currentDeviceParameters = [];
 
   public InitializeEditorOrchestrator(
@@ -79,7 +78,7 @@ internal sealed class InitializeEditorOrchestrator : Orchestrator
   /// </summary>
   private Task LoadCurrentParameters() =>
     _deviceRepository
-      .Ask<Device>(new LoadDeviceByComponentUId(_context.DeviceUId))
+      .Ask<Device>(new LoadDeviceByComponentUId(_context.DeviceComponentUId))
       .AsOption()
       .Match(
         device => _parameterRepository.Send(new LoadParametersBySpecification(
@@ -106,12 +105,12 @@ internal sealed class InitializeEditorOrchestrator : Orchestrator
           .Match(
             bitMask => Some(bitMask
               .GetBitUIds())
-              .Map(bitUIds => (bitUIds, trigger: Trigger.CreateByCount(
+              .Map(bitUIds => (bitUIds, bitTrigger: Trigger.CreateByCount(
                 bitUIds.Count(),
                 () => PullParameterDiagnostics(bitMask.UniqueId, bitMask.Value, trigger),
                 trigger.SignalError)))
               .Tap(tuple => Task.WhenAll(tuple.bitUIds
-                .Select(bitUId => PullParameterDiagnostics(bitUId, bitMask.GetBitValueBy(bitUId), tuple.trigger)))),
+                .Select(bitUId => PullParameterDiagnostics(bitUId, bitMask.GetBitValueBy(bitUId), tuple.bitTrigger)))),
             () => PullParameterDiagnostics(parameter.UniqueId, parameter.Value, trigger)))
       .Tap(pullDiagnosticsFunc =>
         Some(Trigger.CreateByCount(
@@ -186,22 +185,22 @@ internal sealed class InitializeEditorOrchestrator : Orchestrator
   private Task NotifyAboutComponentError() =>
     Some()
       .Where(_ => _currentDeviceParameters.All(parameter => !parameter.HasErrors<MultipleEntryBitMaskError>()))
-      .Map(_ => (hasErrors: _currentDeviceParameters
-          .Where(p => p.HasErrors<InvalidValueError>()), hasNoErrors: _currentDeviceParameters
+      .Map(_ => (withInvalidValueErrors: _currentDeviceParameters
+          .Where(p => p.HasErrors<InvalidValueError>()), withoutInvalidValueErrors: _currentDeviceParameters
           .Where(p => !p.HasErrors<InvalidValueError>())))
       .Map(tuple => (
-        hasErrors: !tuple.hasErrors.IsEmpty,
-        errorsResolved: !tuple.hasErrors.IsEmpty && tuple.hasErrors.All(p => !HasDiagnosticError(p)),
-        hasDiagErrors: !tuple.hasNoErrors.IsEmpty && tuple.hasNoErrors.Any(HasDiagnosticError)))
+        hasErrors: !tuple.withInvalidValueErrors.IsEmpty,
+        errorsResolved: !tuple.withInvalidValueErrors.IsEmpty && tuple.withInvalidValueErrors.All(p => !HasDiagnosticError(p)),
+        hasDiagErrors: !tuple.withoutInvalidValueErrors.IsEmpty && tuple.withoutInvalidValueErrors.Any(HasDiagnosticError)))
       .Tap(tuple =>
         _ = tuple switch
         {
           { hasErrors: true, errorsResolved: true, hasDiagErrors: false } =>
             _eventHandler.Send(new ComponentErrorFixedEvent
-              { ComponentUId = _context.DeviceUId, SenderPluginUrn = Urn.FromNss(Constants.PluginName) }),
+              { ComponentUId = _context.DeviceComponentUId, SenderPluginUrn = Urn.FromNss(Constants.PluginName) }),
           { hasErrors: false, errorsResolved: false, hasDiagErrors: true } =>
             _eventHandler.Send(new ComponentErrorDetectedEvent
-              { ComponentUId = _context.DeviceUId, SenderPluginUrn = Urn.FromNss(Constants.PluginName) }),
+              { ComponentUId = _context.DeviceComponentUId, SenderPluginUrn = Urn.FromNss(Constants.PluginName) }),
           _ => Task.CompletedTask
         })
       .MatchAll(ContinueSaga);
@@ -277,17 +276,17 @@ internal sealed class InitializeEditorOrchestrator : Orchestrator
       ? bitMask.GetBitUIds().AddFirst(parameter.UniqueId)
       : [parameter.UniqueId])
     .Any(parameterUId => _lspDiagnostics.TryGetValue(parameterUId, out var diagnostics)
-      && diagnostics.Any(diagnostic => diagnostic.Type == BoundaryObjDiagType.Error));
+      && diagnostics.Any(diagnostic => diagnostic.Type == DiagnosticType.Error));
 
   /// <summary>
   /// Keeps only Error diagnostics. AddFirst reverses their order, so [Error a, Warning b, Error c]
   /// becomes [c, a].
   /// </summary>
-  private static FList<ParameterError> CreateParameterErrorsBy(ImmutableArray<BoundaryObjDiag> diagnostics) =>
+  private static FList<ParameterError> CreateParameterErrorsBy(ImmutableArray<DiagnosticData> diagnostics) =>
     diagnostics.Aggregate(FList<ParameterError>.Empty, (acc, current) =>
       current.Type switch
       {
-        BoundaryObjDiagType.Error => acc.AddFirst(new InvalidValueError(current.Message)),
+        DiagnosticType.Error => acc.AddFirst(new InvalidValueError(current.Message)),
         _ => acc
       });
 
@@ -298,13 +297,13 @@ internal sealed class InitializeEditorOrchestrator : Orchestrator
   /// </summary>
   private Task SendDiagnosticsToEditor(
     Guid parameterUId,
-    ImmutableArray<BoundaryObjDiag> diagnostics,
+    ImmutableArray<DiagnosticData> diagnostics,
     FList<ParameterError> parameterErrors) =>
     _context.DevicePresenter.Send(new UpdateParameterDiagnostics(
       parameterUId,
       ImmutableCollectionsMarshal.AsImmutableArray(diagnostics
         .Concat(parameterErrors
           .OfType<MultipleEntryBitMaskError>()
-          .Select(error => new BoundaryObjDiag(error.Message, BoundaryObjDiagType.Error)))
+          .Select(error => new DiagnosticData(error.Message, DiagnosticType.Error)))
         .ToArray())));
 }

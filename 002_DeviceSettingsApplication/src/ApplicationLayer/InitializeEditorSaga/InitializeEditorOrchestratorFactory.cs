@@ -13,7 +13,6 @@ using EditorModule.MessageSystem;
 
 namespace DeviceSettings.Application.ApplicationLayer.InitializeEditorSaga;
 
-using AgentModel = global::AgentModel;
 
 internal sealed class InitializeEditorOrchestratorFactory : IInitializeEditorOrchestratorFactory
 {

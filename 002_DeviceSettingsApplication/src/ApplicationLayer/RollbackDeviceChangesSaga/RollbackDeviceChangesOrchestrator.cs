@@ -283,8 +283,8 @@ namespace DeviceSettings.Application.ApplicationLayer.RollbackDeviceChangesSaga
 			// the old and the new specification. Every branch ends in exactly one signal or error
 			// signal on mainTrigger, which UpdateParametersErrors counts on.
 			return (
-				CurrentSatisfaction: beforeSpecification.IsSatisfied(parameter.Location), 
-				NewSatisfaction: afterSpecification.IsSatisfied(parameter.Location))
+				SatisfiedBefore: beforeSpecification.IsSatisfied(parameter.Location), 
+				SatisfiedAfter: afterSpecification.IsSatisfied(parameter.Location))
 				.AsTask()
 				.Then(tuple =>
 				 {
@@ -292,16 +292,16 @@ namespace DeviceSettings.Application.ApplicationLayer.RollbackDeviceChangesSaga
 					 // scope is registered, bits before their mask, and one that left scope is
 					 // unregistered. A parameter in neither scope just signals. The four cases
 					 // cover every combination of the two flags.
-					 return tuple.CurrentSatisfaction switch
+					 return tuple.SatisfiedBefore switch
 							{
-								true when tuple.NewSatisfaction => NotifyAboutValueChanged(parameter, mainTrigger),
-								false when tuple.NewSatisfaction => (parameter as BitMaskParameter).AsOption()
+								true when tuple.SatisfiedAfter => NotifyAboutValueChanged(parameter, mainTrigger),
+								false when tuple.SatisfiedAfter => (parameter as BitMaskParameter).AsOption()
 									.Match(bitMask => RegisterBitMask(bitMask, mainTrigger),
 										() => RegisterParameter(parameter.UniqueId, parameter.Value, parameter.ChannelInformation, mainTrigger)),
-								true when !tuple.NewSatisfaction => (parameter as BitMaskParameter).AsOption()
+								true when !tuple.SatisfiedAfter => (parameter as BitMaskParameter).AsOption()
 									.Match(bitMask => UnregisterBitMask(bitMask, mainTrigger),
 										() => UnregisterParameter(parameter.UniqueId, mainTrigger)),
-								false when !tuple.NewSatisfaction => mainTrigger.Signal(),
+								false when !tuple.SatisfiedAfter => mainTrigger.Signal(),
 							};
 				 });
 		}
@@ -335,7 +335,7 @@ namespace DeviceSettings.Application.ApplicationLayer.RollbackDeviceChangesSaga
 																															   {
 																																   return (
 																																	   bitUIds,
-																																	   mainTrigger:
+																																	   bitTrigger:
 																																	   Trigger.CreateByCount(bitUIds.Count(),
 																																		   () => parameterChanged
 																																			   ? NotifyAboutParameterValueChanged(
@@ -350,12 +350,12 @@ namespace DeviceSettings.Application.ApplicationLayer.RollbackDeviceChangesSaga
 																																					                       bitUId,
 																																					                       bitMask.GetBitValueBy(bitUId).GetCurrentValue()))
 																																				                       .Then(() => PullBitDiagnostics(bitMask.UniqueId, bitUId,
-																																					                       tuple.mainTrigger))
-																																			     : tuple.mainTrigger.Signal()))
+																																					                       tuple.bitTrigger))
+																																			     : tuple.bitTrigger.Signal()))
 																															   .Ignore();
 
 		/// <summary>
-		/// Registers every bit with its own channel property and current byte value, and pulls
+		/// Registers every bit with its own channel property and current value, and pulls
 		/// diagnostics for each bit once it is registered. Only after all bits have signalled does
 		/// the nested trigger register the mask itself against the outer trigger. A bit
 		/// registration error goes straight to the outer trigger's error signal.
@@ -363,7 +363,7 @@ namespace DeviceSettings.Application.ApplicationLayer.RollbackDeviceChangesSaga
 		private Task RegisterBitMask(BitMaskParameter bitMask, Trigger mainTrigger) =>
 			FunctionalProgramming.Prelude.Some(bitMask.GetBitUIds())
 										.Map(bitUIds => (bitUIds,
-															mainTrigger: Trigger
+															bitTrigger: Trigger
 																			.CreateByCount(bitUIds.Count(),
 																				() => RegisterParameter(
 																					bitMask.UniqueId,
@@ -381,8 +381,8 @@ namespace DeviceSettings.Application.ApplicationLayer.RollbackDeviceChangesSaga
 																																					 PullBitDiagnostics(
 																																						 bitMask.UniqueId,
 																																						 bitUId,
-																																						 tuple.mainTrigger),
-																																   onFailure: tuple.mainTrigger.SignalError))))
+																																						 tuple.bitTrigger),
+																																   onFailure: tuple.bitTrigger.SignalError))))
 										.Ignore();
 
 		/// <summary>
@@ -392,13 +392,13 @@ namespace DeviceSettings.Application.ApplicationLayer.RollbackDeviceChangesSaga
 		private Task UnregisterBitMask(BitMaskParameter bitMask, Trigger mainTrigger) =>
 			FunctionalProgramming.Prelude.Some(bitMask.GetBitUIds())
 										.Map(bitUIds => (bitUIds,
-															mainTrigger: Trigger
+															bitTrigger: Trigger
 																			.CreateByCount(bitUIds.Count(),
 																				() => UnregisterParameter(
 																					bitMask.UniqueId,
 																					mainTrigger),
 																				mainTrigger.SignalError)))
-										.Tap(tuple => tuple.bitUIds.ForEach(bitUId => UnregisterParameter(bitUId, tuple.mainTrigger)))
+										.Tap(tuple => tuple.bitUIds.ForEach(bitUId => UnregisterParameter(bitUId, tuple.bitTrigger)))
 										.Ignore();
 
 		/// <summary>
@@ -517,7 +517,7 @@ namespace DeviceSettings.Application.ApplicationLayer.RollbackDeviceChangesSaga
 							   device.GetCurrentConfigurationBy(lastSavedConfiguration.Key).Id,
 							   lastSavedConfiguration.Value,
 							   StringComparison.Ordinal))
-				.ForEach(currentConfiguration => device.Execute(new ChangeConfiguration(currentConfiguration.Value, currentConfiguration.Key)));
+				.ForEach(lastSavedConfiguration => device.Execute(new ChangeConfiguration(lastSavedConfiguration.Value, lastSavedConfiguration.Key)));
 		}
 
 		/// <summary>
@@ -538,7 +538,7 @@ namespace DeviceSettings.Application.ApplicationLayer.RollbackDeviceChangesSaga
 									     .SingleOrDefault(mode => mode.Location.CatalogDisplayName == lastSavedMode.Key.CatalogDisplayName) ?? throw new InvalidOperationException())
 								       .Id,
 							       StringComparison.Ordinal))
-				.ForEach(currentMode => device.Execute(new ChangeMode(currentMode.Key, currentMode.Value)));
+				.ForEach(lastSavedMode => device.Execute(new ChangeMode(lastSavedMode.Key, lastSavedMode.Value)));
 		}
 
 		/// <summary>
@@ -570,11 +570,11 @@ namespace DeviceSettings.Application.ApplicationLayer.RollbackDeviceChangesSaga
 		{
 			bitMask.GetBitUIds().ForEach(bitUId => savedSnapshot
 													.BitParameters
-													.SingleOrDefault(_ => _.UniqueId == bitUId)
+													.SingleOrDefault(bit => bit.UniqueId == bitUId)
 													.AsOption()
 													.Bind(savedBit => bitMask.CreateSnapshot()
 																			 .BitParameters
-																			 .SingleOrDefault(_ => _.UniqueId == bitUId)
+																			 .SingleOrDefault(bit => bit.UniqueId == bitUId)
 																			 .AsOption()
 																			 .Map(currentBit => (savedBit, currentBit)))
 													.Tap(tuple =>
