@@ -5,10 +5,7 @@ using FunctionalProgramming;
 using System.Collections.Frozen;
 using System.Collections.Immutable;
 using TargetParser;
-using FListEx = FunctionalProgramming.FListExtensions;
-using OptExt = FunctionalProgramming.OptionExtensions;
-using ImmArrEx = System.Linq.ImmutableArrayExtensions;
-using DevSetRes = DeviceSettings.Application.Properties.Resources;
+using DeviceSettings.Application.Properties;
 using Parameter = DeviceSettings.Application.Domain.Parameter;
 
 namespace DeviceSettings.Application
@@ -51,7 +48,7 @@ namespace DeviceSettings.Application
 
         internal static ConfigurationGroupData From(ConfigurationGroup group, Configuration current) => new(
             current.DisplayName,
-            FListEx.ToImmutableArray(group.Configurations.Select(From)),
+            FListExtensions.ToImmutableArray(group.Configurations.Select(From)),
             current.Id,
             group.Id,
             group.Name);
@@ -67,7 +64,7 @@ namespace DeviceSettings.Application
             {
                 ParameterUId = parameter.UniqueId,
                 Name = snapshot.DisplayName,
-                Mode = snapshot.Mode == ModeType.Writing ? DevSetRes.Writing : DevSetRes.Reading,
+                Mode = snapshot.Mode == ModeType.Writing ? Resources.Writing : Resources.Reading,
                 DataType = snapshot.DataType,
                 Value = snapshot.Value,
                 Description = snapshot.Description,
@@ -84,8 +81,8 @@ namespace DeviceSettings.Application
         {
             var allModes = configurationModes.Aggregate(
                 FList<ModeData>.Empty,
-                (FList<ModeData> list, InputOutputMode forChange) =>
-                    forChange.Location == currentMode.Location ? list.AddLast(From(forChange)) : list
+                (FList<ModeData> list, InputOutputMode mode) =>
+                    mode.Location == currentMode.Location ? list.AddLast(From(mode)) : list
             );
 
             // Only parameters whose group, configuration, catalog display name and mode id all
@@ -195,15 +192,15 @@ namespace DeviceSettings.Application
         {
             // Narrows to this group once, so the nested configuration and mode builders only scan
             // the group's own parameters.
-            var allConfigurationGroupParameters = FListEx.Where(
+            var allConfigurationGroupParameters = FListExtensions.Where(
                 parameters,
                 (Parameter parameter) => string.Equals(parameter.Location.ConfigurationGroupId, configurationGroup.Id, StringComparison.Ordinal)
             );
 
             // Only parameters without a configuration belong directly on the group node; deeper
             // ones are placed under the configuration and mode children.
-            var groupProperties = FListEx.ToImmutableArray(
-                    FListEx.Aggregate<Parameter, FList<EditorModule.Messages.Parameter>>(
+            var groupProperties = FListExtensions.ToImmutableArray(
+                    FListExtensions.Aggregate<Parameter, FList<EditorModule.Messages.Parameter>>(
                         allConfigurationGroupParameters,
                         FList<EditorModule.Messages.Parameter>.Empty,
                         (FList<EditorModule.Messages.Parameter> list, Parameter p) =>
@@ -211,16 +208,16 @@ namespace DeviceSettings.Application
                     )
                 );
 
-            var curConfiguration = device.GetCurrentConfigurationBy(configurationGroup.Id);
+            var currentConfiguration = device.GetCurrentConfigurationBy(configurationGroup.Id);
 
             var buildedGroup = new NamedBuildedNestedComponent
             {
                 Name = configurationGroup.Name,
                 Properties = groupProperties,
                 TargetComponentId = configurationGroup.Id,
-                Children = string.Equals(curConfiguration.Id, configurationGroup.Id, StringComparison.Ordinal)
+                Children = string.Equals(currentConfiguration.Id, configurationGroup.Id, StringComparison.Ordinal)
                 ? ImmutableArray<BuildedNestedComponent>.Empty
-                : ImmutableArray.Create<BuildedNestedComponent>(To(device, configurationGroup.Id, curConfiguration, allConfigurationGroupParameters))
+                : ImmutableArray.Create<BuildedNestedComponent>(To(device, configurationGroup.Id, currentConfiguration, allConfigurationGroupParameters))
             };
             return buildedGroup;
         }
@@ -233,7 +230,7 @@ namespace DeviceSettings.Application
         {
             // Filters by ConfigurationId alone; the input is already restricted to one group, so
             // the group id need not be rechecked.
-            var allConfigurationParameters = FListEx.Where(
+            var allConfigurationParameters = FListExtensions.Where(
                 parameters,
                 (Parameter parameter) => string.Equals(parameter.Location.ConfigurationId, configuration.Id, StringComparison.Ordinal)
             );
@@ -241,8 +238,8 @@ namespace DeviceSettings.Application
             var buildedConfiguration = new NamedBuildedNestedComponent
             {
                 TargetComponentId = configuration.Id,
-                Properties = FListEx.ToImmutableArray(
-                    FListEx.Aggregate<Parameter, FList<EditorModule.Messages.Parameter>>(
+                Properties = FListExtensions.ToImmutableArray(
+                    FListExtensions.Aggregate<Parameter, FList<EditorModule.Messages.Parameter>>(
                         allConfigurationParameters,
                         FList<EditorModule.Messages.Parameter>.Empty,
                         (FList<EditorModule.Messages.Parameter> list, Parameter p) => p.Location.ModeId is null ? list.AddFirst(To(p)) : list
@@ -264,8 +261,8 @@ namespace DeviceSettings.Application
             // so channels of a mode spread over several catalogs land only under the matching
             // location. Unlike the other comparisons this one uses the default ordinal string
             // equality.
-            var modeProperties = FListEx.ToImmutableArray(
-                FListEx.Aggregate<Parameter, FList<EditorModule.Messages.Parameter>>(parameters,
+            var modeProperties = FListExtensions.ToImmutableArray(
+                FListExtensions.Aggregate<Parameter, FList<EditorModule.Messages.Parameter>>(parameters,
                     FList<EditorModule.Messages.Parameter>.Empty,
                     (FList<EditorModule.Messages.Parameter> list, Parameter p) =>
                         string.Equals(p.Location.ModeId, mode.Id, StringComparison.Ordinal)
@@ -290,7 +287,7 @@ namespace DeviceSettings.Application
             var snapshot = parameter.CreateSnapshot();
             return new EditorModule.Messages.Parameter
             {
-                Value = OptExt.GetOrElse(snapshot.Value, () => null),
+                Value = OptionExtensions.GetOrElse(snapshot.Value, () => null),
                 DefaultValue = snapshot.DefaultValue,
                 Children = Array.Empty<EditorModule.Messages.Parameter>(),
                 IsSwitchableAsInput = null,
@@ -310,7 +307,7 @@ namespace DeviceSettings.Application
             // Collects parameters for every catalog of the group. The component is looked up by
             // the group id, so the components dictionary must contain the group under that key, or
             // FindComponentById throws.
-            return FListEx.Aggregate<string, FList<Parameter>>(configurationGroup.CatalogDisplayNames, FList<Parameter>.Empty,
+            return FListExtensions.Aggregate<string, FList<Parameter>>(configurationGroup.CatalogDisplayNames, FList<Parameter>.Empty,
                 (FList<Parameter> list, string catalogDisplayName) => list.AddRangeFirst(
                     From(
                         FindCatalogByDisplayName(
@@ -336,7 +333,7 @@ namespace DeviceSettings.Application
             // The component is looked up by configuration.Id, and each catalog must resolve to
             // exactly one InputOutputConfiguration by display name; a missing or duplicate display
             // name throws.
-            return FListEx.Aggregate<string, FList<Parameter>>(configuration.CatalogDisplayNames, FList<Parameter>.Empty,
+            return FListExtensions.Aggregate<string, FList<Parameter>>(configuration.CatalogDisplayNames, FList<Parameter>.Empty,
                 (FList<Parameter> subResult, string catalogDisplayName) => subResult.AddRangeFirst(
                     From(
                         FindCatalogByDisplayName(

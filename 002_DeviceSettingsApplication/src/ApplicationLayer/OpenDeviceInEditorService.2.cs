@@ -46,9 +46,9 @@ internal sealed class OpenDeviceInEditorService : BaseAgent, IOpenDeviceInEditor
     /// </summary>
     public Task ShowBy(Guid componentUId)
     {
-        Option<Device> aDeviceOption = _deviceRepository.Ask<Device>(new LoadDeviceByComponentUId(componentUId)).AsOption();
+        Option<Device> deviceOption = _deviceRepository.Ask<Device>(new LoadDeviceByComponentUId(componentUId)).AsOption();
 
-        return aDeviceOption.Match(
+        return deviceOption.Match(
             async device =>
             {
                 // Only parameters of the current configurations and modes are loaded, so the

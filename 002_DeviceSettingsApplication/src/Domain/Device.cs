@@ -161,7 +161,7 @@ public sealed class Device : AggregateRoot<Guid>
             });
 
     /// <summary>
-    /// The current entry changes before the event is built. oldModes is the subset of the new
+    /// The current entry changes before the event is built. currentConfigurationModes is the subset of the new
     /// configuration's modes already selected at their locations, not the modes of the previous
     /// configuration.
     /// </summary>
@@ -181,7 +181,7 @@ public sealed class Device : AggregateRoot<Guid>
                     FindConfigurationModes(
                         command.NewConfigurationId,
                         command.ConfigurationGroupId);
-                FList<InputOutputMode> oldModes = _currentModes
+                FList<InputOutputMode> currentConfigurationModes = _currentModes
                     .SelectMany(current => modes
                         .Where(mode => mode.Location == current.Key &&
                             string.Equals(
@@ -191,7 +191,7 @@ public sealed class Device : AggregateRoot<Guid>
                     .ToFList();
                 RecordEvent(new ConfigurationChanged(
                     modes,
-                    oldModes,
+                    currentConfigurationModes,
                     newConfiguration,
                     UniqueId));
             },
