@@ -115,7 +115,7 @@ public sealed class MessageAdapter : MessageConsumer
             Guid.NewGuid(),
             command.ComponentUId,
             command.ComponentName,
-            Path.Combine(command.ComponentPath, "Device", command.ComponentName),
+            Path.Combine(command.ComponentPath, Constants.DeviceCatalogName, command.ComponentName),
             rootComponent.Name),
             allComponents,
             command.Header.ReturnChannel));
@@ -163,8 +163,8 @@ public sealed class MessageAdapter : MessageConsumer
         foreach (var inner in components)
         {
             yield return _parser.ParseComponent(inner.Content);
-            foreach (var componentHandleValueObject in ParseChildren(inner.Children)){
-                yield return componentHandleValueObject;
+            foreach (var descendant in ParseChildren(inner.Children)){
+                yield return descendant;
             }
         }
     }

@@ -42,10 +42,10 @@ public sealed class MessageAdapter : MessageConsumer
 {
     private readonly IAddNewDeviceService _addNewDeviceService;
     private readonly IResetAllService _resetAllService;
-    private readonly IBuildDeviceOrchestratorFactory _buildDeviceSettingsFactory;
+    private readonly IBuildDeviceOrchestratorFactory _buildDeviceOrchestratorFactory;
     private readonly IOpenDeviceFromFileService _openDeviceFromFileService;
     private readonly ISaveDeviceService _saveDeviceService;
-    private readonly IRollbackDeviceChangesOrchestratorFactory _rollbackDeviceChangesFactory;
+    private readonly IRollbackDeviceChangesOrchestratorFactory _rollbackDeviceChangesOrchestratorFactory;
     private readonly IVerifyDeviceOrchestratorFactory _verifyDeviceOrchestratorFactory;
     private readonly IEnableOnlineModeOrchestratorFactory _enableOnlineModeOrchestratorFactory;
     private readonly IAgent _presenterManager;
@@ -61,10 +61,10 @@ public sealed class MessageAdapter : MessageConsumer
         IAddNewDeviceService addNewDeviceService, 
         ITargetParser parser,
         IResetAllService resetAllService, 
-        IBuildDeviceOrchestratorFactory buildDeviceSettingsFactory, 
+        IBuildDeviceOrchestratorFactory buildDeviceOrchestratorFactory, 
         IOpenDeviceFromFileService openDeviceFromFileService, 
         ISaveDeviceService saveDeviceService, 
-        IRollbackDeviceChangesOrchestratorFactory rollbackDeviceChangesFactory, 
+        IRollbackDeviceChangesOrchestratorFactory rollbackDeviceChangesOrchestratorFactory, 
         IVerifyDeviceOrchestratorFactory verifyDeviceOrchestratorFactory, 
         IEnableOnlineModeOrchestratorFactory enableOnlineModeOrchestratorFactory,
         [InjectAgent(InjectingAgentType.PresenterManager)] IAgent presenterManager) : base(errorHandler.Send)
@@ -72,10 +72,10 @@ public sealed class MessageAdapter : MessageConsumer
         _addNewDeviceService = addNewDeviceService;
         _parser = parser;
         _resetAllService = resetAllService;
-        _buildDeviceSettingsFactory = buildDeviceSettingsFactory;
+        _buildDeviceOrchestratorFactory = buildDeviceOrchestratorFactory;
         _openDeviceFromFileService = openDeviceFromFileService;
         _saveDeviceService = saveDeviceService;
-        _rollbackDeviceChangesFactory = rollbackDeviceChangesFactory;
+        _rollbackDeviceChangesOrchestratorFactory = rollbackDeviceChangesOrchestratorFactory;
         _verifyDeviceOrchestratorFactory = verifyDeviceOrchestratorFactory;
         _enableOnlineModeOrchestratorFactory = enableOnlineModeOrchestratorFactory;
         _presenterManager = presenterManager;
@@ -127,7 +127,7 @@ public sealed class MessageAdapter : MessageConsumer
         // Exactly one file name is allowed; zero gives null and more than one makes
         // SingleOrDefault throw, so both end in InvalidOperationException.
         var fileName = c.FileNames.SingleOrDefault() ?? throw new InvalidOperationException();
-        // For "pump.dev" the device name becomes "pump".
+        // For "pump.json" the device name becomes "pump".
         var name = Path.GetFileNameWithoutExtension(fileName) ?? throw new InvalidOperationException();
 
         var (component, components) = DeserializeComponent(
@@ -161,7 +161,7 @@ public sealed class MessageAdapter : MessageConsumer
                 Guid.NewGuid(), 
                 command.ComponentUId,
                 command.ComponentName,
-                Path.Combine(command.ComponentPath, "Device", command.ComponentName),
+                Path.Combine(command.ComponentPath, Constants.DeviceCatalogName, command.ComponentName),
                 component.Name),
             components, 
             command.Header.ReturnChannel));
@@ -172,13 +172,13 @@ public sealed class MessageAdapter : MessageConsumer
     /// </summary>
     private Task Handle(BuildComponentCommand command)
     {
-        return _buildDeviceSettingsFactory
+        return _buildDeviceOrchestratorFactory
             .Create(new BuildDeviceContext(command.ComponentUId, command.Header.ReturnChannel))
             .Start();
     }
     
     private Task Handle(RollbackComponentChangesCommand c) => 
-        _rollbackDeviceChangesFactory.Create(new RollbackDeviceChangesContext(c.ComponentUId, c.Header.ReturnChannel))
+        _rollbackDeviceChangesOrchestratorFactory.Create(new RollbackDeviceChangesContext(c.ComponentUId, c.Header.ReturnChannel))
             .Start();
 
     private Task Handle(VerifyComponentCommand c) => 
