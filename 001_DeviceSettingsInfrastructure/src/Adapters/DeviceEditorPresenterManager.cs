@@ -38,7 +38,7 @@ internal class DeviceEditorPresenterManager : BaseReplyAgent
     private readonly IChangeParameterPropertyOrchestratorFactory _changeParameterPropertyOrchestratorFactory;
     private readonly IChangeConfigurationOrchestratorFactory _changeConfigurationOrchestratorFactory;
     private readonly IChangeModeOrchestratorFactory _changeModeOrchestratorFactory;
-    private readonly IChangeParameterExpandingService _changeParameterExpansionService;
+    private readonly IChangeParameterExpandingService _changeParameterExpandingService;
     /// <summary>
     /// Given to each new presenter's constructor; it is updated only in the step after a mode
     /// command has been forwarded.
@@ -57,7 +57,7 @@ internal class DeviceEditorPresenterManager : BaseReplyAgent
         IChangeParameterPropertyOrchestratorFactory changeParameterPropertyOrchestratorFactory,
         IChangeConfigurationOrchestratorFactory changeConfigurationOrchestratorFactory,
         IChangeModeOrchestratorFactory changeModeOrchestratorFactory,
-        IChangeParameterExpandingService changeParameterExpansionService) : base(errorHandler, logAgent, TaskScheduler.FromCurrentSynchronizationContext())
+        IChangeParameterExpandingService changeParameterExpandingService) : base(errorHandler, logAgent, TaskScheduler.FromCurrentSynchronizationContext())
     {
         _errorHandler = errorHandler;
         _logAgent = logAgent;
@@ -66,13 +66,12 @@ internal class DeviceEditorPresenterManager : BaseReplyAgent
         _changeParameterPropertyOrchestratorFactory = changeParameterPropertyOrchestratorFactory;
         _changeConfigurationOrchestratorFactory = changeConfigurationOrchestratorFactory;
         _changeModeOrchestratorFactory = changeModeOrchestratorFactory;
-        _changeParameterExpansionService = changeParameterExpansionService;
+        _changeParameterExpandingService = changeParameterExpandingService;
         
-        var self = Self;
         _presenters = new Dictionary<Guid, DeviceEditorPresenter>();
-        // The sync agent routes its messages back to this manager through self.Send and reports
+        // The sync agent routes its messages back to this manager through Self.Send and reports
         // failures to the error handler; this single instance is handed to every presenter.
-        _syncAgent = Agent.StartSync(Agent.NameAsChild<DeviceEditorPresenterManager>("Sync"), self.Send, errorHandler.Send);
+        _syncAgent = Agent.StartSync(Agent.NameAsChild<DeviceEditorPresenterManager>("Sync"), Self.Send, errorHandler.Send);
 
         RegisterAskHandler<GetPresenterByComponentUId, DeviceEditorPresenter>(Handle);
         RegisterHandler<RemovePresenterByComponentUId>(Handle);
@@ -93,14 +92,14 @@ internal class DeviceEditorPresenterManager : BaseReplyAgent
         // Each group gets only the settings whose ConfigurationGroupId equals its own exactly and
         // case-sensitively, so a setting matching no group appears nowhere; group order follows
         // c.ConfigurationGroups.
-        var configurationGroupViewModel = c.ConfigurationGroups
+        var configurationGroupViewModels = c.ConfigurationGroups
             .Select(configurationGroup => Translator
                 .From(configurationGroup, c.Settings
                     .Where(s => string.Equals(s.ConfigurationGroupId, configurationGroup.ConfigurationGroupId, StringComparison.Ordinal))))
             .ToImmutableList();
         // With no groups this is null, so the presenter starts with an empty settings list and no
         // current group.
-        var firstConfigurationGroup = configurationGroupViewModel.FirstOrDefault();
+        var firstConfigurationGroup = configurationGroupViewModels.FirstOrDefault();
         
         var presenter = new DeviceEditorPresenter(
             c.ComponentUId,
@@ -113,12 +112,12 @@ internal class DeviceEditorPresenterManager : BaseReplyAgent
             _changeParameterPropertyOrchestratorFactory,
             _changeConfigurationOrchestratorFactory,
             _changeModeOrchestratorFactory,
-            _changeParameterExpansionService,
+            _changeParameterExpandingService,
             _isOnlineModeEnabled)
         {
             ViewModel =
             {
-                ConfigurationGroups = configurationGroupViewModel,
+                ConfigurationGroups = configurationGroupViewModels,
                 CurrentGroup = firstConfigurationGroup
             }
         };

@@ -26,7 +26,7 @@ internal sealed class DeviceEditorPresenter : TabDocument, IAgent<IDeviceEditorP
   private readonly IAgent<IDeviceEditorPresenterMessage> _self;
   private readonly ISyncAgent _presenterManager;
   private readonly IChangeConfigurationService _changeConfigurationService;
-  private int _initModification;
+  private int _savedViewModelHash;
 
   public DeviceEditorPresenter(
     Guid uniqueId,
@@ -185,7 +185,7 @@ internal sealed class DeviceEditorPresenter : TabDocument, IAgent<IDeviceEditorP
   /// </summary>
   private void Handle(MarkAsSaved command)
   {
-    _initModification = ViewModel.GetHashCode();
+    _savedViewModelHash = ViewModel.GetHashCode();
     UpdateTitle();
   }
 
@@ -213,7 +213,7 @@ internal sealed class DeviceEditorPresenter : TabDocument, IAgent<IDeviceEditorP
 
   public override Urn DocumentUrn { get; }
 
-  public override bool IsModified() => _initModification != ViewModel.GetHashCode();
+  public override bool IsModified() => _savedViewModelHash != ViewModel.GetHashCode();
 
   public override bool OnClose()
   {

@@ -49,7 +49,7 @@ internal sealed class DeviceEditorPresenter : TabDocument, IAgent<IDeviceEditorP
     /// View model hash recorded at the last MarkAsSaved; IsModified compares the current hash
     /// against it, and it starts at zero until the first save message arrives.
     /// </summary>
-    private int _initModification;
+    private int _savedViewModelHash;
 
     public IAsyncRelayCommand EditConfigurationCommand { get; }
     public IAsyncRelayCommand ChangeConfigurationCommand { get; }
@@ -68,7 +68,7 @@ internal sealed class DeviceEditorPresenter : TabDocument, IAgent<IDeviceEditorP
         IChangeParameterPropertyOrchestratorFactory changeParameterPropertyOrchestratorFactory,
         IChangeConfigurationOrchestratorFactory changeConfigurationOrchestratorFactory,
         IChangeModeOrchestratorFactory changeModeOrchestratorFactory,
-        IChangeParameterExpandingService changeParameterExpansionService,
+        IChangeParameterExpandingService changeParameterExpandingService,
         bool isOnlineModeEnabled) : base(uniqueId)
     {
         DocumentUrn = Urn.FromNss(Constants.PluginName);
@@ -98,7 +98,7 @@ internal sealed class DeviceEditorPresenter : TabDocument, IAgent<IDeviceEditorP
             _self,
             changeParameterPropertyOrchestratorFactory,
             changeModeOrchestratorFactory,
-            changeParameterExpansionService);
+            changeParameterExpandingService);
 
         ViewModel = new DeviceViewModel(isOnlineModeEnabled);
 
@@ -198,9 +198,9 @@ internal sealed class DeviceEditorPresenter : TabDocument, IAgent<IDeviceEditorP
 
         // Rebuilt settings take their ids from the resolved configuration and group, not from the
         // incoming data.
-        foreach (var by in c.NewSettings.Select(setting => From(setting, newConfiguration.ConfigurationId, group.ConfigurationGroupId)))
+        foreach (var newSetting in c.NewSettings.Select(setting => From(setting, newConfiguration.ConfigurationId, group.ConfigurationGroupId)))
         {
-            group.Settings.Add(by);
+            group.Settings.Add(newSetting);
         }
 
         // The group's current name and id are updated only after its settings have been replaced.
@@ -267,7 +267,7 @@ internal sealed class DeviceEditorPresenter : TabDocument, IAgent<IDeviceEditorP
     /// </summary>
     private void Handle(MarkAsSaved command)
     {
-        _initModification = ViewModel.GetHashCode();
+        _savedViewModelHash = ViewModel.GetHashCode();
 
         UpdateTitle();
     }
@@ -347,16 +347,16 @@ internal sealed class DeviceEditorPresenter : TabDocument, IAgent<IDeviceEditorP
         // Wraps the error predicate in an option only so it can be passed into the chained Tap
         // calls below.
         Prelude.Some(Prelude.Fun((BaseParameterViewModel parameter) => ContainsErrors(parameter)))
-            .Tap(hasDiagnosticErrors =>
+            .Tap(containsErrors =>
             {
                 FindParameterBy(parameterUId)
                     .Tap(updateAction)
-                    .Tap(_ => FindBitMaskBy(parameterUId).Tap(bitMask => bitMask.HasBitErrors = bitMask.BitParameters.Any(hasDiagnosticErrors)))
+                    .Tap(_ => FindBitMaskBy(parameterUId).Tap(bitMask => bitMask.HasBitErrors = bitMask.BitParameters.Any(containsErrors)))
                     .Tap(_ =>
                     {
                         FindConfigurationGroupBy(parameterUId)
                             .Tap(configurationGroup => configurationGroup.HasErrors = configurationGroup.Settings
-                                .Any(setting => setting.Parameters.Any(hasDiagnosticErrors)));
+                                .Any(setting => setting.Parameters.Any(containsErrors)));
                     });
             });
     }
@@ -381,7 +381,7 @@ internal sealed class DeviceEditorPresenter : TabDocument, IAgent<IDeviceEditorP
         ViewModel.ConfigurationGroups.FirstOrDefault(group => group.Settings
                 .SelectMany(setting => setting.Parameters)
                 .SelectMany(parameter => parameter is BitMaskParameterViewModel mask
-                    ? mask.BitParameters.Select(bit => bit).Prepend<BaseParameterViewModel>(mask)
+                    ? mask.BitParameters.Prepend<BaseParameterViewModel>(mask)
                     : [parameter])
                 .Any(p => p.ParameterUId == parameterUId));
 
@@ -409,7 +409,7 @@ internal sealed class DeviceEditorPresenter : TabDocument, IAgent<IDeviceEditorP
             .SelectMany(group => group.Settings)
             .SelectMany(ioSetting => ioSetting.Parameters)
             .SelectMany(parameter => parameter is BitMaskParameterViewModel mask
-                ? mask.BitParameters.Select(bit => bit).Prepend<BaseParameterViewModel>(mask)
+                ? mask.BitParameters.Prepend<BaseParameterViewModel>(mask)
                 : [parameter])
             .SingleOrDefault(p => p.ParameterUId == parameterUId)
             .AsOption();
@@ -456,7 +456,7 @@ internal sealed class DeviceEditorPresenter : TabDocument, IAgent<IDeviceEditorP
 
     public override bool IsModified()
     {
-        return !(_initModification == ViewModel.GetHashCode());
+        return _savedViewModelHash != ViewModel.GetHashCode();
     }
 
     /// <summary>

@@ -65,25 +65,25 @@ internal sealed class InputOutputConfigurationPresenter : ObservableObject, IAge
         IAgent<IDeviceEditorPresenterMessage> devicePresenter,
         IChangeParameterPropertyOrchestratorFactory changeParameterPropertyOrchestratorFactory,
         IChangeModeOrchestratorFactory changeModeOrchestratorFactory,
-        IChangeParameterExpandingService changeParameterExpansionService
+        IChangeParameterExpandingService changeParameterExpandingService
     )
     {
         _deviceComponentUId = deviceComponentUId;
         _devicePresenter = devicePresenter;
         _changeParameterPropertyOrchestratorFactory = changeParameterPropertyOrchestratorFactory;
         _changeModeOrchestratorFactory = changeModeOrchestratorFactory;
-        _changeParameterExpandingService = changeParameterExpansionService;
+        _changeParameterExpandingService = changeParameterExpandingService;
         _errorHandler = errorHandler;
 
         // Wraps the given settings collection; mode lookup and FindBitMaskBy both search
         // ViewModel.Settings.
         ViewModel = new InputOutputConfigurationViewModel(settings);
         string name = Agent.NameFromType<InputOutputConfigurationPresenter>();
-        MessageRegistrator handler = new(name);
+        MessageRegistrator messageRegistrator = new(name);
         // FromCurrentSynchronizationContext throws InvalidOperationException when there is no
         // synchronization context, so the presenter must be built on the UI thread, where messages
         // will then be handled.
-        _self = Agent.Start(name, handler.Handle, errorHandler.Send, scheduler: TaskScheduler.FromCurrentSynchronizationContext());
+        _self = Agent.Start(name, messageRegistrator.Handle, errorHandler.Send, scheduler: TaskScheduler.FromCurrentSynchronizationContext());
 
         // canExecute reads IsOnlineModeEnabled each time the command is queried; AsyncRelayCommand
         // queries it again only after NotifyCanExecuteChanged.
