@@ -52,7 +52,7 @@ internal static class Translator
 
     /// <summary>
     /// Configurations and settings keep their input order; the settings are materialised into an
-    /// array by the collection expression.
+    /// immutable list by the collection expression.
     /// </summary>
     internal static ConfigurationGroupViewModel From(
         ConfigurationGroupData configurationGroup,
@@ -82,7 +82,6 @@ internal static class Translator
                         setting.CurrentMode is { } mode
                             ? new ModeViewModel(mode.Name,mode.ModeId,mode.ComponentName)
                             : null))
-                    .ToArray()
             ],
             configurationGroup.CurrentConfigurationId,
             configurationGroup.ConfigurationGroupId,

@@ -86,7 +86,7 @@ namespace DeviceSettings.Infrastructure.Adapters
                         .Then(() => Unit.Default);
                 }
                 
-                return Task.FromResult<Unit>(Unit.Default);
+                return Task.FromResult(Unit.Default);
 
             });
         }

@@ -30,7 +30,7 @@ internal sealed class DataGridCollectionSingleSelectionRowBehavior : Behavior<It
     {
         base.OnDetachedFromVisualTree();
         if (AssociatedObject == null) return;
-        // Unsubscribes from Items while the subscription was made on ItemsView.
+        // Items and ItemsView are the same collection, so this removes the handler added on attach.
         AssociatedObject.Items.CollectionChanged -= OnCollectionItemsChanged;
         AssociatedObject.LayoutUpdated -= OnLayoutUpdated;
 
