@@ -2,10 +2,10 @@
  * Defines four immutable requests that name which device parameter a user's change concerns, each
  * carrying only identifiers and no new value or text. Plain value and description changes need
  * just the parameter identifier, so they are positional records with one Guid. Bit-level changes
- * also need the identifier of the bit-mask parameter that owns the bit, so those two records take both Guids through a
- * constructor and expose them as get-only properties. Being records, all four compare by value:
- * two requests built from the same identifiers are equal. None of them checks its input, so
- * Guid.Empty is accepted and kept as given.
+ * also need the identifier of the bit-mask parameter that owns the bit, so those two records take
+ * both Guids through a constructor and expose them as get-only properties. Being records, all four
+ * compare by value: two requests built from the same identifiers are equal. None of them checks its
+ * input, so Guid.Empty is accepted and kept as given.
  */
 namespace DeviceSettings.Application.ApplicationLayer.ChangeParameterPropertySaga;
 
